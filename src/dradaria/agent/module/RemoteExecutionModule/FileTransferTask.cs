@@ -94,9 +94,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
             // it to 2; the first cleanup lowers it to 1 and the second deletes the file.
             lock (downloadedFileCounter)
             {
-                for (int i = 0; i < ai.Count; i++)
+                for (int i = 0; i < files.Count; i++)
                 {
-                    ExeFile file = (ExeFile) ai[i];
+                    ExeFile file = (ExeFile) files[i];
 
                     if (m_useNetworkShare)
                     {
@@ -321,9 +321,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
         private void SendDistributionFiles(bool isLocal, WNetConnection wnetConnection, string strCurPath,
                                            RemoteExecutionTarget target)
         {
-            for (int i = 0; i < ai.Count; i++)
+            for (int i = 0; i < files.Count; i++)
             {
-                ExeFile file = (ExeFile) ai[i];
+                ExeFile file = (ExeFile) files[i];
 
                 string strSource = strCurPath + "\\" + Keys.AgentCacheDirectory + "\\" + file.Name;
                 string strTarget = target.FullTargetDir + "\\" + file.Name;
@@ -480,7 +480,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 if (m_scheduleType == Keys.SCHEDULER_RUN_ONCE ||
                     m_scheduleType == Keys.SCHEDULER_RUN_ONCE_LATER)
                 {
-                    CleanUpDownloadedFiles(ai);
+                    CleanUpDownloadedFiles(files);
                 }
             }
         }

@@ -59,9 +59,8 @@ namespace dradaria.agent.module.RemoteExecutionModule
                             // data empty, so Substring(0, -1) throws and the catch below ends the
                             // loop early.
                             data = data.Substring(0, data.Length - 1);
-                            // Entries are joined with no separator between one target's data and
-                            // the next target's key.
-                            inputs = inputs +  objectEntry.Key + "|" + data;
+                            // Targets are joined with " & ", as the files are.
+                            inputs = inputs + (inputs.Length > 0 ? " & " : "") + objectEntry.Key + "|" + data;
                         }
                         content = content + parameter.Key.ToString() + "=[" + inputs + "]\n";
                     }

@@ -1,0 +1,10 @@
+namespace dradaria.agent.module.RemoteExecutionModule
+{
+    public class PowerControlFactory : RemoteFactory
+    {
+        public override RemoteExecutionBase Create()
+        {
+            return new PowerControlTask();
+        }
+    }
+}
