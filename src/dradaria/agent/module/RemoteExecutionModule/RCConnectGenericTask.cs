@@ -42,7 +42,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
 		private const string SSHRegKey = @"SOFTWARE\N-able Technologies\OpenSshPack";
 		private const string SSHWorkingDirKey = "WorkingDir";
-		private const string SSHProcessKey = @"SOFTWARE\N-able Technologies\Windows Software Probe\Remote Control\";
+		internal const string SSHProcessKey = @"SOFTWARE\N-able Technologies\Windows Software Probe\Remote Control\";
 
 		/// <summary>
 		/// Any whitespace or cmd.exe metacharacter rejects a value, because the tunnel arguments
