@@ -71,6 +71,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
         protected override void ParseParameter(Hashtable taskParameter)
         {
             base.ParseParameter(taskParameter);
+            if (m_targetIPs != null) targetIPList.AddRange(m_targetIPs);
 
             ParseParameter(taskParameter, KEY_SERVERPATH, ref downloadURI);
 
@@ -84,9 +85,9 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
             }
 
             // Exactly one file must be given; the rest of the task reads only m_fileList[0].
-            if (m_fileList.Count == 0 || m_fileList.Count != 1)
+            if (files.Count == 0 || files.Count != 1)
             {
-                throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_018", 2) + m_fileList.Count.ToString());
+                throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_018", 2) + files.Count.ToString());
             }
             
             try
@@ -120,7 +121,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
                 
                 // Only one file is assumed. Files are being cached at the same time,
                 // so this works.
-                ExeFile file = (ExeFile)m_fileList[0];
+                ExeFile file = (ExeFile)files[0];
 
                 if (m_useNetworkShare)
                 {
@@ -402,7 +403,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
 
         protected void CreateActivityResultData(String targetIP, String status, String description)
         {
-            T_ActivityResult result = new T_ActivityResult();
+            T_ActivityResult2 result = new T_ActivityResult2();
 
             result.DeviceURI = targetIP;
             result.Status = status;
@@ -465,9 +466,9 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
 
         private String GetScriptFilename()
         {
-            if ((m_fileList != null) && (m_fileList.Count == 1))
+            if ((files != null) && (files.Count == 1))
             {
-                ExeFile file = (ExeFile)m_fileList[0];
+                ExeFile file = (ExeFile)files[0];
                 if (file != null)
                 {
                     return file.Name;

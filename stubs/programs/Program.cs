@@ -1,0 +1,25 @@
+// Entry of the stand-in programs (see StandIns.csproj): acts as the program whose file name it
+// runs under.
+using System;
+using System.IO;
+using System.Reflection;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        string name = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location).ToLowerInvariant();
+        switch (name)
+        {
+            case "remoteexecstub":
+                return RemoteExecStub.Run(args);
+            case "rsmsetup":
+                return RSMSetup.Run(args);
+            case "rsmuninstall":
+                return RSMSetup.RunUninstall(args);
+            default:
+                Console.Error.WriteLine("no stand-in program is named " + name);
+                return 2;
+        }
+    }
+}
