@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using dradaria.agent.module.RemoteExecutionModule;
 using Xunit;
 
@@ -17,6 +20,72 @@ namespace RemoteExecution.Tests
             string dir = Path.Combine(Path.GetTempPath(), "re-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>The checkout's root folder.</summary>
+        public static string RepoRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "stubs")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd('/', '\\'));
+            }
+            return dir;
+        }
+
+        /// <summary>The folder of the built stand-in programs (RemoteExecStub.EXE, …).</summary>
+        public static string StandIns()
+        {
+            return Path.Combine(RepoRoot(), "stubs", "programs", "bin", "Debug");
+        }
+
+        /// <summary>The SHA-1 digest of a file as a task carries it.</summary>
+        public static string Digest(string path)
+        {
+            using (System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create())
+            {
+                return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(path))).Replace("-", "").ToLowerInvariant();
+            }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Serves the files of a folder over HTTP on 127.0.0.1, as the management server's download
+        /// folder; returns the base URL. The server lives as long as the test process.
+        /// </summary>
+        public static string Serve(string folder)
+        {
+            HttpListener listener = new HttpListener();
+            string url = "http://127.0.0.1:" + FreePort() + "/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    string path = Path.Combine(folder, Uri.UnescapeDataString(context.Request.Url.AbsolutePath.TrimStart('/')));
+                    if (File.Exists(path))
+                    {
+                        byte[] content = File.ReadAllBytes(path);
+                        context.Response.OutputStream.Write(content, 0, content.Length);
+                    }
+                    else
+                    {
+                        context.Response.StatusCode = 404;
+                    }
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return url;
         }
 
         /// <summary>Writes the task file and runs the start program on it; returns what it printed.</summary>

@@ -608,21 +608,30 @@ namespace dradaria.agent.module.RemoteExecutionModule
             }
 
         }
+        /// <summary>
+        /// The Windows system folder; where the runtime has none (Mono on Linux gives ""), the
+        /// Windows default stands in for it.
+        /// </summary>
+        private static string SystemDirectory
+        {
+            get { return String.IsNullOrEmpty(Environment.SystemDirectory) ? @"C:\Windows\system32" : Environment.SystemDirectory; }
+        }
+
         private void SetLocalDriveAndDir()
         {
             if (m_targetPath == null)
             {
-                m_localDrive = Environment.SystemDirectory.Substring(0, 1);
+                m_localDrive = SystemDirectory.Substring(0, 1);
                 // SystemDirectory is assumed to look like "C:\..."; Substring(3) drops the "C:\"
                 // part.
-                m_localWorkingDirectory = Environment.SystemDirectory.Substring(3);
+                m_localWorkingDirectory = SystemDirectory.Substring(3);
             }
             else
             {
                 if (m_targetPath.IndexOf(':') == -1)
                 {
-                    m_localDrive = Environment.SystemDirectory.Substring(0, 1);
-                    m_localWorkingDirectory = Environment.SystemDirectory.Substring(3) + @"\" + m_targetPath;
+                    m_localDrive = SystemDirectory.Substring(0, 1);
+                    m_localWorkingDirectory = SystemDirectory.Substring(3) + @"\" + m_targetPath;
                 }
                 else
                 {
