@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Threading;
 using dradaria.agent.module.RemoteExecutionModule;
@@ -91,7 +92,8 @@ namespace RemoteExecution.Tests
         /// <summary>Writes the task file and runs the start program on it; returns what it printed.</summary>
         public static string Run(params string[] taskLines)
         {
-            string taskFile = Path.Combine(TempDir(), "task.txt");
+            string dir = TempDir();
+            string taskFile = Path.Combine(dir, "task.txt");
             File.WriteAllLines(taskFile, taskLines);
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
@@ -103,6 +105,7 @@ namespace RemoteExecution.Tests
             finally
             {
                 Console.SetOut(console);
+                Directory.Delete(dir, true);
             }
             return output.ToString();
         }
@@ -110,25 +113,44 @@ namespace RemoteExecution.Tests
         /// <summary>Sets appSettings values for the test's duration; dispose to restore them.</summary>
         public static IDisposable Settings(params string[] keyValues)
         {
-            Dictionary<string, string> old = new Dictionary<string, string>();
+            Dictionary<string, string> values = new Dictionary<string, string>();
             for (int i = 0; i < keyValues.Length; i += 2)
             {
-                old[keyValues[i]] = ConfigurationManager.AppSettings[keyValues[i]];
-                Set(keyValues[i], keyValues[i + 1]);
+                values[keyValues[i]] = keyValues[i + 1];
             }
-            return new Restore(old);
+            return new Restore(Set(values));
         }
 
-        private static void Set(string key, string value)
+        /// <summary>Writes the values into the program's config file; returns the ones they replace.</summary>
+        private static Dictionary<string, string> Set(Dictionary<string, string> values)
         {
-            Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Remove(key);
-            if (value != null)
+            ExeConfigurationFileMap file = new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile };
+            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(file, ConfigurationUserLevel.None);
+            Dictionary<string, string> old = new Dictionary<string, string>();
+            foreach (KeyValuePair<string, string> setting in values)
             {
-                config.AppSettings.Settings.Add(key, value);
+                KeyValueConfigurationElement element = config.AppSettings.Settings[setting.Key];
+                old[setting.Key] = element == null ? null : element.Value;
+                config.AppSettings.Settings.Remove(setting.Key);
+                if (setting.Value != null)
+                {
+                    config.AppSettings.Settings.Add(setting.Key, setting.Value);
+                }
             }
             config.Save(ConfigurationSaveMode.Modified);
             ConfigurationManager.RefreshSection("appSettings");
+            Reload();
+            return old;
+        }
+
+        /// <summary>
+        /// Drops the configuration read so far: under Mono RefreshSection keeps serving the copy
+        /// read first.
+        /// </summary>
+        private static void Reload()
+        {
+            object system = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null);
+            system?.GetType().GetField("cfg", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(system, null);
         }
 
         private class Restore : IDisposable
@@ -142,10 +164,7 @@ namespace RemoteExecution.Tests
 
             public void Dispose()
             {
-                foreach (KeyValuePair<string, string> setting in m_old)
-                {
-                    Set(setting.Key, setting.Value);
-                }
+                Set(m_old);
             }
         }
     }
