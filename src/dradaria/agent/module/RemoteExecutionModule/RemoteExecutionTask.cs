@@ -36,6 +36,8 @@ namespace dradaria.agent.module.RemoteExecutionModule
         private int m_outputLimit;
         private int m_fileLimit;
         private bool m_cleanUp;
+        // Targets the files were copied to; RemoteCleanUp removes them from these only.
+        private readonly List<RemoteExecutionTarget> m_copied = new List<RemoteExecutionTarget>();
 
         public override T_RemoteExecutionTaskResult Execute(Hashtable taskParameter)
         {
@@ -170,7 +172,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         }
 
         /// <summary>
-        /// Removes the files copied to each target when the task asks for it (RemoteCleanUp).
+        /// Removes the files copied to the targets when the task asks for it (RemoteCleanUp).
         /// </summary>
         protected override void DoAfterLaunch()
         {
@@ -178,7 +180,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             {
                 return;
             }
-            foreach (RemoteExecutionTarget target in m_Target2List)
+            foreach (RemoteExecutionTarget target in m_copied)
             {
                 WNetConnection wnet = null;
                 try
@@ -250,6 +252,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             try
             {
                 target.CheckTargetDirectoryExists(wnet);
+                m_copied.Add(target);
                 CopyFilesFromCacheToTarget(target, wnet, wnet != null);
 
                 RemoteExecutionTaskFileIOUtil output = new RemoteExecutionTaskFileIOUtil(Logger);
@@ -394,7 +397,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 {
                     Logger.DebugFormat("[" + m_threadId + "] RunRemote: starting {0} {1} {2} on {3}", stub, name, m_timeout, target.URI);
                 }
-                new ProcessCommand(wmi).CreateProcess(stub + " " + name + " " + m_timeout);
+                new ProcessCommand(wmi).CreateProcess("\"" + stub + "\" " + name + " " + m_timeout);
             }
             finally
             {
@@ -451,7 +454,8 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
         private void Fail(String ip, String reason)
         {
-            RemoteExecutionTaskInfo info = new RemoteExecutionTaskInfo(m_taskID, ip, null, reason);
+            RemoteExecutionTarget target = m_Target2List.Find(t => t.URI == ip);
+            RemoteExecutionTaskInfo info = new RemoteExecutionTaskInfo(m_taskID, ip, target == null ? null : target.TaskDomainAndUserName, reason);
             info.setStatus(RemoteExecutionTaskKeys.T_ACTIVITY_FAILURE_CODE, reason);
             CreateActivityResultData(info);
         }

@@ -1,0 +1,3 @@
+#!/bin/sh
+echo "amt.sh $* user=%AMTUSER% timeout=%TIMEOUT%"
+exit ${2:-0}

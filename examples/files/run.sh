@@ -1,0 +1,5 @@
+#!/bin/sh
+echo "run.sh $*"
+cat data.txt
+echo "to stderr" >&2
+exit ${1:-0}
