@@ -389,7 +389,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                             {
                                 Logger.Debug("AMTWirelessManagement - SetWirelessManagementState");
                             }
-                            this.UpdateWirelessSettings();
+                            this.SetWirelessManagementState(this.WMState);
                             break;
 
                         case WirelessManagementCommandType.UpdateWirelessSettings:
