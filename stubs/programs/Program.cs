@@ -9,8 +9,15 @@ static class Program
     static int Main(string[] args)
     {
         string name = Path.GetFileNameWithoutExtension(Assembly.GetEntryAssembly().Location).ToLowerInvariant();
+        Cmd.EndWithCaller();
         switch (name)
         {
+            case "cmd":
+                return Cmd.Run(args);
+            case "plink":
+                return Plink.Run(args);
+            case "remotecontrolstub":
+                return RemoteControlStub.Run(args);
             case "remoteexecstub":
                 return RemoteExecStub.Run(args);
             case "rsmsetup":

@@ -526,7 +526,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 						}
 						else
 						{
-							szPath = m_workingDir;
+							szPath = Path.GetFullPath(m_workingDir);
 						}
 
 						if (!Directory.Exists(szPath))
