@@ -79,6 +79,21 @@ namespace RemoteExecution.Tests
         }
 
         [Fact]
+        public void IniWriterAddsAndUpdatesEntriesAndKeepsTheRest()
+        {
+            string path = Path.Combine(TestEnv.TempDir(), "stub.ini");
+            File.WriteAllLines(path, new[] { "; config", "[Stub]", "HostPort=1", "Keep=yes", "[Other]", "HostPort=2" });
+            INIFileHelper ini = new INIFileHelper(path);
+
+            ini.WriteValue("stub", "hostport", "5900");
+            ini.WriteValue("Stub", "RemotePort", "15900");
+            ini.WriteValue("New", "Key", "value");
+
+            Assert.Equal(new[] { "; config", "[Stub]", "hostport=5900", "Keep=yes", "RemotePort=15900", "[Other]", "HostPort=2", "[New]", "Key=value" },
+                File.ReadAllLines(path));
+        }
+
+        [Fact]
         public void MessageCatalogGivesTheTextOrTheKey()
         {
             Assert.Equal("Unknown remote execution type: ", NLocalMsg.Get_Exception_String("AG_ERR_REMO_046"));
