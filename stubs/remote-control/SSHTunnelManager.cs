@@ -120,96 +120,50 @@ namespace RemoteControl
         }
 
         /// <summary>Accepts on 127.0.0.1:port and copies each connection both ways to the target.</summary>
-        private class Relay
+        private class Relay : ServiceListener
         {
-            private readonly TcpListener m_listener;
             private readonly IPEndPoint m_target;
-            private readonly List<TcpClient> m_clients = new List<TcpClient>();
 
-            public Relay(int port, IPEndPoint target)
+            public Relay(int port, IPEndPoint target) : base(port, (byte[])null)
             {
                 m_target = target;
-                m_listener = new TcpListener(IPAddress.Loopback, port);
-                m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-                m_listener.Start();
-                Thread thread = new Thread(Accept);
-                thread.IsBackground = true;
-                thread.Start();
+                Start();
             }
 
-            public void Stop()
+            protected override void Serve(TcpClient incoming)
             {
-                m_listener.Stop();
-                lock (m_clients)
-                {
-                    foreach (TcpClient client in m_clients)
-                    {
-                        client.Close();
-                    }
-                    m_clients.Clear();
-                }
-            }
-
-            private void Accept()
-            {
+                TcpClient outgoing = new TcpClient(m_target.AddressFamily);
                 try
                 {
-                    while (true)
-                    {
-                        TcpClient incoming = m_listener.AcceptTcpClient();
-                        TcpClient outgoing = new TcpClient(m_target.AddressFamily);
-                        try
-                        {
-                            outgoing.Connect(m_target);
-                        }
-                        catch (SocketException)
-                        {
-                            incoming.Close();
-                            outgoing.Close();
-                            continue;
-                        }
-                        lock (m_clients)
-                        {
-                            m_clients.Add(incoming);
-                            m_clients.Add(outgoing);
-                        }
-                        Copy(incoming, outgoing);
-                        Copy(outgoing, incoming);
-                    }
+                    outgoing.Connect(m_target);
                 }
                 catch (SocketException)
                 {
-                    // stopped
+                    Drop(incoming);
+                    outgoing.Close();
+                    return;
                 }
-                catch (ObjectDisposedException)
-                {
-                }
+                Track(outgoing);
+                Thread back = new Thread(() => Copy(outgoing, incoming));
+                back.IsBackground = true;
+                back.Start();
+                Copy(incoming, outgoing);
             }
 
             private void Copy(TcpClient from, TcpClient to)
             {
-                Thread thread = new Thread(() =>
+                try
                 {
-                    try
-                    {
-                        from.GetStream().CopyTo(to.GetStream());
-                    }
-                    catch (Exception)
-                    {
-                    }
-                    finally
-                    {
-                        from.Close();
-                        to.Close();
-                        lock (m_clients)
-                        {
-                            m_clients.Remove(from);
-                            m_clients.Remove(to);
-                        }
-                    }
-                });
-                thread.IsBackground = true;
-                thread.Start();
+                    from.GetStream().CopyTo(to.GetStream());
+                }
+                catch (Exception)
+                {
+                }
+                finally
+                {
+                    Drop(from);
+                    Drop(to);
+                }
             }
         }
     }

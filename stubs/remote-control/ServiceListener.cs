@@ -18,11 +18,21 @@ namespace RemoteControl
         private readonly List<TcpClient> m_clients = new List<TcpClient>();
 
         /// <summary>Starts listening; throws a SocketException when the port is taken.</summary>
-        public ServiceListener(int port, string greeting)
+        public ServiceListener(int port, string greeting) : this(port, Encoding.ASCII.GetBytes(greeting))
         {
-            m_greeting = Encoding.ASCII.GetBytes(greeting);
+            Start();
+        }
+
+        /// <summary>A listener that serves each client as Serve does.</summary>
+        protected ServiceListener(int port, byte[] greeting)
+        {
+            m_greeting = greeting;
             m_listener = new TcpListener(IPAddress.Loopback, port);
             m_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+        }
+
+        protected void Start()
+        {
             m_listener.Start();
             Thread thread = new Thread(Accept);
             thread.IsBackground = true;
@@ -50,11 +60,8 @@ namespace RemoteControl
                 while (true)
                 {
                     TcpClient client = m_listener.AcceptTcpClient();
-                    lock (m_clients)
-                    {
-                        m_clients.Add(client);
-                    }
-                    ThreadPool.QueueUserWorkItem(Serve, client);
+                    Track(client);
+                    ThreadPool.QueueUserWorkItem(state => Serve(client));
                 }
             }
             catch (SocketException)
@@ -66,9 +73,9 @@ namespace RemoteControl
             }
         }
 
-        private void Serve(object state)
+        /// <summary>Greets the client and keeps the connection until the client leaves.</summary>
+        protected virtual void Serve(TcpClient client)
         {
-            TcpClient client = (TcpClient)state;
             try
             {
                 NetworkStream stream = client.GetStream();
@@ -86,11 +93,24 @@ namespace RemoteControl
             }
             finally
             {
-                lock (m_clients)
-                {
-                    m_clients.Remove(client);
-                }
-                client.Close();
+                Drop(client);
+            }
+        }
+
+        protected void Track(TcpClient client)
+        {
+            lock (m_clients)
+            {
+                m_clients.Add(client);
+            }
+        }
+
+        protected void Drop(TcpClient client)
+        {
+            client.Close();
+            lock (m_clients)
+            {
+                m_clients.Remove(client);
             }
         }
     }
