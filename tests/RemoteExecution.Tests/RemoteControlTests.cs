@@ -120,6 +120,7 @@ namespace RemoteExecution.Tests
             int vncPort = TestEnv.FreePort(), serverPort = TestEnv.FreePort();
             TcpListener vnc = Greeter(vncPort, RFB);
             string disconnected;
+            int tunnelsLeft;
             try
             {
                 Assert.Contains("Status=0 Message=Operation completed successfully.", TestEnv.Run(Generic(903, "ConnectUnattended", "GenericVNC", vncPort, serverPort)));
@@ -130,9 +131,10 @@ namespace RemoteExecution.Tests
             {
                 disconnected = TestEnv.Run(Generic(903, "DisconnectUnattended", "GenericVNC", vncPort, serverPort));
                 vnc.Stop();
-                TunnelManager.Instance.ShutDown("1003");
+                tunnelsLeft = TunnelManager.Instance.ShutDown("1003");
             }
             Assert.Contains("Status=0 Message=The remote control tunnel was disconnected.", disconnected);
+            Assert.Equal(0, tunnelsLeft);
             Assert.True(Refused(serverPort));
             Assert.False(File.Exists(Path.Combine(m_home, "RemoteControl", "PrivateKey.1003")));
         }
