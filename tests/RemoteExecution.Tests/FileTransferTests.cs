@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using dradaria.agent.framework;
 using dradaria.agent.module.RemoteExecutionModule;
@@ -30,7 +31,7 @@ namespace RemoteExecution.Tests
             }
         }
 
-        private string[] Task(int taskId, string target, string taskUser, string taskPassword, bool overwrite, string digestOfA = null)
+        private string[] Task(int taskId, string target, string taskUser, string taskPassword, bool overwrite, string digestOfA = null, string targetPath = null)
         {
             return new string[]
             {
@@ -44,7 +45,7 @@ namespace RemoteExecution.Tests
                 "RemoteExecutionDownloadServerPath=" + m_url,
                 "RemoteExecutionTimeout=60",
                 "ScheduleType=RunOnce",
-                "TargetPath=C:\\" + m_folder,
+                "TargetPath=" + (targetPath ?? "C:\\" + m_folder),
                 "FileOverwrite=" + overwrite,
                 "FileReadOnly=True"
             };
@@ -53,9 +54,7 @@ namespace RemoteExecution.Tests
         [Fact]
         public void FilesArriveReadOnlyOnTheLocalTarget()
         {
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = TestEnv.TempDir();
-            try
+            InScratchFolder(() =>
             {
                 Directory.CreateDirectory("C:/" + m_folder);
 
@@ -64,6 +63,49 @@ namespace RemoteExecution.Tests
                 Assert.Contains("DeviceURI=127.0.0.1 Status=0 Message=File transfer completed.", output);
                 Assert.Equal("second file\n", File.ReadAllText("C:/" + m_folder + "/b.txt"));
                 Assert.True(new FileInfo("C:/" + m_folder + "/a.txt").IsReadOnly);
+            });
+        }
+
+        [Fact]
+        public void SecondRunOfAReadOnlyCopyOverwritesTheFilesOfTheFirst()
+        {
+            InScratchFolder(() =>
+            {
+                Directory.CreateDirectory("C:/" + m_folder);
+                string[] task = Task(48, "127.0.0.1", "agent", "agent-secret", true);
+                task[Array.IndexOf(task, "ScheduleType=RunOnce")] = "ScheduleType=Daily";
+
+                Assert.Contains("DeviceURI=127.0.0.1 Status=0 Message=File transfer completed.", RunAsAgentAccount(task));
+                Assert.Contains("DeviceURI=127.0.0.1 Status=0 Message=File transfer completed.", RunAsAgentAccount(task));
+                Assert.True(new FileInfo("C:/" + m_folder + "/a.txt").IsReadOnly);
+            });
+        }
+
+        [Fact]
+        public void DriveOnlyTargetPathCopiesToTheDriveRootOfTheLocalTarget()
+        {
+            InScratchFolder(() =>
+            {
+                Directory.CreateDirectory("C:");
+
+                string output = TestEnv.Run(Task(49, "127.0.0.1", "agent", "agent-secret", true, targetPath: "C:"));
+
+                Assert.Contains("DeviceURI=127.0.0.1 Status=0 Message=File transfer completed.", output);
+                Assert.Equal("first file\n", File.ReadAllText("C:/a.txt"));
+            });
+        }
+
+        /// <summary>
+        /// Runs the test in a scratch current folder, where the local drive path C:\x is the
+        /// folder C:/x.
+        /// </summary>
+        private static void InScratchFolder(Action test)
+        {
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestEnv.TempDir();
+            try
+            {
+                test();
             }
             finally
             {
@@ -120,6 +162,27 @@ namespace RemoteExecution.Tests
             Assert.True(File.Exists(cached));
             module.CleanUp(second);
             Assert.False(File.Exists(cached));
+        }
+
+        /// <summary>
+        /// Runs the start program on the task in a process of its own in the current folder. Root
+        /// may write read-only files, which an agent's account may not: under root the process
+        /// runs without that right.
+        /// </summary>
+        private static string RunAsAgentAccount(string[] task)
+        {
+            string program = "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RemoteExecution.exe") + "\" \"" + WriteTask(task) + "\"";
+            ProcessStartInfo start = Environment.UserName == "root"
+                ? new ProcessStartInfo("setpriv", "--bounding-set=-dac_override --inh-caps=-dac_override mono " + program)
+                : new ProcessStartInfo("mono", program);
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
 
         private static string WriteTask(string[] lines)

@@ -18,14 +18,18 @@ namespace dradaria.agent.framework.util
         }
 
         /// <summary>
-        /// Copies source to target, replacing an existing target; with readOnly the copy is then
-        /// marked read-only.
+        /// Copies source to target, replacing an existing target, read-only or not; with readOnly
+        /// the copy is then marked read-only.
         /// </summary>
         public static void Copy(WNetConnection connection, string source, string target, bool readOnly)
         {
             if (Logger.IsDebugEnabled)
             {
                 Logger.DebugFormat("Copy: {0} -> {1} (read-only: {2})", source, target, readOnly);
+            }
+            if (File.Exists(NativePath(target)))
+            {
+                File.SetAttributes(NativePath(target), FileAttributes.Normal);
             }
             File.Copy(NativePath(source), NativePath(target), true);
             if (readOnly)

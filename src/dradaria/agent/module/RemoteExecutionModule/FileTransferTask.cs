@@ -372,6 +372,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                     else
                     {
+                        // A read-only copy left by an earlier run refuses the overwrite, so it is
+                        // made writable first.
+                        if (FileIOHelper.FileExists(null, strTarget))
+                        {
+                            File.SetAttributes(strTarget, FileAttributes.Normal);
+                        }
                         File.Copy(strSource, strTarget, m_bOverwrite);
                         if (m_readonly)
                         {

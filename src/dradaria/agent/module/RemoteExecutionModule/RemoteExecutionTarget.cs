@@ -636,9 +636,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 else
                 {
                     m_localDrive = m_targetPath.Substring(0, 1);
-                    // This expects "X:\rest". A path of only "X:" makes Substring(3) throw
-                    // ArgumentOutOfRangeException, and "X:rest" loses its first character.
-                    m_localWorkingDirectory = m_targetPath.Substring(3);
+                    // This expects "X:\rest"; a path of only "X:" gives the drive root, as on a
+                    // remote target, and "X:rest" loses its first character.
+                    m_localWorkingDirectory = m_targetPath.Substring(Math.Min(3, m_targetPath.Length));
                 }
             }
         }
