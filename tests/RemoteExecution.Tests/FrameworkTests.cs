@@ -52,19 +52,8 @@ namespace RemoteExecution.Tests
                 { "127.0.0.1", new Dictionary<string, string> { { "taskUserName", "dXNlcg==" }, { "NetworkShareURL", "" } } },
                 { "192.0.2.10", new Dictionary<string, string> { { "taskUserName", "admin" } } }
             };
-            string dir = TestEnv.TempDir();
-            string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = dir;
-            try
-            {
-                RemoteExecutionTaskTestUtil.extractTaskParametersIntoTestCase(task);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = cwd;
-            }
 
-            Hashtable read = TaskFile.Read(Directory.GetFiles(dir)[0]);
+            Hashtable read = WriteAndReadBack(task);
 
             Assert.Equal("12", read["TaskID"]);
             ArrayList files = (ArrayList)read["Files"];
@@ -76,6 +65,43 @@ namespace RemoteExecution.Tests
             Assert.Equal("dXNlcg==", configs["127.0.0.1"]["taskUserName"]);
             Assert.Equal("", configs["127.0.0.1"]["NetworkShareURL"]);
             Assert.Equal("admin", configs["192.0.2.10"]["taskUserName"]);
+        }
+
+        [Fact]
+        public void TestUtilWritesATargetWithNoSettingsAndTheParametersAfterIt()
+        {
+            Hashtable task = new Hashtable();
+            task["TaskID"] = "13";
+            task["TargetConfigs"] = new Dictionary<string, Dictionary<string, string>>
+            {
+                { "127.0.0.1", new Dictionary<string, string>() },
+                { "192.0.2.10", new Dictionary<string, string> { { "taskUserName", "admin" } } }
+            };
+            task["TargetIPs"] = "127.0.0.1;192.0.2.10";
+
+            Hashtable read = WriteAndReadBack(task);
+
+            Assert.Equal(new object[] { "13", "127.0.0.1;192.0.2.10" }, new object[] { read["TaskID"], read["TargetIPs"] });
+            var configs = (Dictionary<string, Dictionary<string, string>>)read["TargetConfigs"];
+            Assert.Empty(configs["127.0.0.1"]);
+            Assert.Equal("admin", configs["192.0.2.10"]["taskUserName"]);
+        }
+
+        /// <summary>Writes the task with the test util in a folder of its own and reads it back.</summary>
+        private static Hashtable WriteAndReadBack(Hashtable task)
+        {
+            string dir = TestEnv.TempDir();
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                RemoteExecutionTaskTestUtil.extractTaskParametersIntoTestCase(task);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
+            return TaskFile.Read(Directory.GetFiles(dir)[0]);
         }
 
         [Fact]

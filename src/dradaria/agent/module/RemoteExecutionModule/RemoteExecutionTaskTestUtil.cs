@@ -56,9 +56,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
                                 data = data + data2.Key + "=" + data2.Value + "|";
                             }
                             // Drops the trailing "|" separator; an empty inner dictionary leaves
-                            // data empty, so Substring(0, -1) throws and the catch below ends the
-                            // loop early.
-                            data = data.Substring(0, data.Length - 1);
+                            // data empty, and the target is written with no settings.
+                            if (data.Length > 0)
+                                data = data.Substring(0, data.Length - 1);
                             // Targets are joined with " & ", as the files are.
                             inputs = inputs + (inputs.Length > 0 ? " & " : "") + objectEntry.Key + "|" + data;
                         }
