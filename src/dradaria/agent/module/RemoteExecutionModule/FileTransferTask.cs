@@ -429,9 +429,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 m_currentTargetIP = target.URI;
                 // Each target is first recorded as in progress, so a progress report sent during
                 // the copy shows it as running.
-                CreateActivityResultDataLocal(m_currentTargetIP, RemoteExecutionTaskKeys.T_ACTIVITY_IN_PROGRESS,
-                                              target.TaskDomainAndUserName,
-                                              NLocalMsg.Get_Exception_String("AG_ERR_REMO_040"));
+                lock (lockActivityResultList)
+                {
+                    CreateActivityResultDataLocal(m_currentTargetIP, RemoteExecutionTaskKeys.T_ACTIVITY_IN_PROGRESS,
+                                                  target.TaskDomainAndUserName,
+                                                  NLocalMsg.Get_Exception_String("AG_ERR_REMO_040"));
+                }
 
                 fileTransferThread = new Thread(TransferFile);
                 fileTransferThread.Start(target);
@@ -467,10 +470,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
             // This lock is shared with ProgressTimerCallback, so a report in progress finishes
             // before the job is marked complete. The next report then carries the success status.
+            // The status timer stops too.
             lock (lockProgressTimer)
             {
                 m_jobCompleted = true;
                 progressTimer.Enabled = false;
+                checkAgentStatusTimer.Enabled = false;
             }
         }
 
@@ -685,13 +690,18 @@ namespace dradaria.agent.module.RemoteExecutionModule
             // abort the same thread twice.
             checkAgentStatusTimer.Enabled = false;
             // Aborting here ends the current copy early; the wait loop in Launch then stops
-            // because the thread is no longer alive.
-            if (StatusMachine.Instance.Status == AgentStatus.AgentStatus_Special && fileTransferThread != null)
+            // because the thread is no longer alive. The field is Launch's to clear: it reads it
+            // in that loop.
+            Thread thread = fileTransferThread;
+            if (StatusMachine.Instance.Status == AgentStatus.AgentStatus_Special && thread != null)
             {
-                fileTransferThread.Abort();
-                fileTransferThread = null;
+                thread.Abort();
             }
-            checkAgentStatusTimer.Enabled = true;
+            // Once Launch has finished every target the timer is left off.
+            if (!m_jobCompleted)
+            {
+                checkAgentStatusTimer.Enabled = true;
+            }
         }
 
     }
