@@ -327,6 +327,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 }
 
                 mutex.ReleaseMutex();
+                mutex.Close();
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -410,6 +411,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 }
 
                 mutex.ReleaseMutex();
+                mutex.Close();
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -475,6 +477,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 }
 
                 mutex.ReleaseMutex();
+                mutex.Close();
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -647,6 +650,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 }
 
                 mutex.ReleaseMutex();
+                mutex.Close();
 
                 if (Logger.IsDebugEnabled)
                 {
@@ -1397,6 +1401,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     finally
                     {
                         stubMutex.ReleaseMutex();
+                        stubMutex.Close();
                     }
                 }
             }
@@ -1462,23 +1467,29 @@ namespace dradaria.agent.module.RemoteExecutionModule
             DirectoryInfo diParent = dirInfo.Parent;
             String baseCacheDir = diParent.FullName;
 
-            lock (downloadedFileCounter)
+            try
             {
-                for (int count = 0; count < files.Count; count++)
+                lock (downloadedFileCounter)
                 {
-                    ExeFile file = (ExeFile)files[count];
-                    String sourcePath = remoteSharePath + file.Name;
-                    String filepath = baseCacheDir + "\\" + Keys.AgentCacheDirectory + "\\" + file.Name;
-                    if (Logger.IsDebugEnabled)
+                    for (int count = 0; count < files.Count; count++)
                     {
-                        Logger.DebugFormat("[" + m_threadId + "] CopyFiles(): Copy file. Source = {0}. Target = {1}.", sourcePath, filepath);
-                    }
+                        ExeFile file = (ExeFile)files[count];
+                        String sourcePath = remoteSharePath + file.Name;
+                        String filepath = baseCacheDir + "\\" + Keys.AgentCacheDirectory + "\\" + file.Name;
+                        if (Logger.IsDebugEnabled)
+                        {
+                            Logger.DebugFormat("[" + m_threadId + "] CopyFiles(): Copy file. Source = {0}. Target = {1}.", sourcePath, filepath);
+                        }
 
-                    FileIOHelper.CopyFromShare(wnetConnection, sourcePath, filepath);
+                        FileIOHelper.CopyFromShare(wnetConnection, sourcePath, filepath);
+                    }
                 }
             }
-
-            wnetConnection.Disconnect();
+            finally
+            {
+                // Disconnected also when a copy fails, e.g. a file missing on the share.
+                wnetConnection.Disconnect();
+            }
         }
     }
 }

@@ -54,13 +54,14 @@ namespace dradaria.agent.module.RemoteExecutionModule
             // overwritten each time.
             lock (FileWriterLock)
             {
+                XmlTextWriter xtw = null;
                 try
                 {
                     if (this.Logger.IsDebugEnabled)
                         this.Logger.DebugFormat("RemoteExecutionTaskUtil:WriteOutputFile: OutputFileName {0}", fName);
 
                     // A null encoding makes XmlTextWriter write UTF-8.
-                    XmlTextWriter xtw = new XmlTextWriter(fName, null);
+                    xtw = new XmlTextWriter(fName, null);
                     xtw.WriteStartDocument();
                     if (!String.IsNullOrEmpty(this.taskid))
                         xtw.WriteComment("Output of TaskID:" + this.taskid);
@@ -127,8 +128,21 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     if (this.Logger.IsErrorEnabled)
                         this.Logger.ErrorFormat("RemoteExecutionTaskUtil:WriteOutputFile: Failed to write the output file. Exception: {0}", exc.Message);
                 }
+                finally
+                {
+                    // Closed on failure too, so the file is not left open. Closing releases the
+                    // file even when its last flush fails, as on a full disk; that error is dropped.
+                    try
+                    {
+                        if (xtw != null)
+                            xtw.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 // Null is returned only when writing fails, and the error is logged. The writer
-                // may still be open at that point.
+                // is closed by then.
                 return null;
             }
         }
@@ -260,13 +274,13 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 {
                     // Create cup of the original file
                     Char[] chars = new Char[sizeOfTheChunck];
-                    StreamReader reader = File.OpenText(IN_fileInfo.FullName);
-
-                    // A single Read on a StreamReader can return fewer chars than requested, and
-                    // then the truncation is given up.
-                    Int32 readChars = reader.Read(chars, 0, sizeOfTheChunck);
-
-                    reader.Close();
+                    Int32 readChars;
+                    using (StreamReader reader = File.OpenText(IN_fileInfo.FullName))
+                    {
+                        // A single Read on a StreamReader can return fewer chars than requested,
+                        // and then the truncation is given up.
+                        readChars = reader.Read(chars, 0, sizeOfTheChunck);
+                    }
 
                     // Unless the full chunk was read, the original file is returned, so the result
                     // can be larger than the limit.
@@ -274,12 +288,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         // Create new file and write cup to it
                         String fileName = IN_fileInfo.FullName + "-Truncated";
-                        StreamWriter sw = File.CreateText(fileName);
-
-                        // The whole buffer is written. It is complete only because of the equality
-                        // check above.
-                        sw.Write(chars);
-                        sw.Close();
+                        using (StreamWriter sw = File.CreateText(fileName))
+                        {
+                            // The whole buffer is written. It is complete only because of the
+                            // equality check above.
+                            sw.Write(chars);
+                        }
 
                         FileInfo newFileInfo = new FileInfo(fileName);
                         return newFileInfo;
