@@ -10,6 +10,7 @@ namespace RemoteExecution.Tests
     public class ScriptableAMTPowerControlTests : IDisposable
     {
         private const string ACCOUNT = "|NetworkShareURL=|networkShareUserName=|networkSharePassword=|taskUserName=agent|taskPassword=agent-secret";
+        private const string SHARE = "|NetworkShareURL=\\\\192.0.2.10\\scripts|networkShareUserName=agent|networkSharePassword=wrong|taskUserName=agent|taskPassword=agent-secret";
         private readonly string m_files = TestEnv.TempDir();
         private readonly string m_name = "amt-" + Guid.NewGuid().ToString("N") + ".sh";
 
@@ -48,6 +49,28 @@ namespace RemoteExecution.Tests
             Array.Sort(runs);
             Assert.Equal(new[] { "127.0.0.1 0 10", "localhost 0 10" }, runs);
             Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ScriptableAMTPowerControlTask.GetTempLocalName(m_name, "81"))));
+        }
+
+        // The script is not in the download folder, or the share refuses the account.
+        [Theory]
+        [InlineData(82, "zip", ACCOUNT, "device Username= DeviceURI={0} Status=Failed Message=The remote server returned an error: (404)")]
+        [InlineData(83, "network", SHARE, "device Username=agent DeviceURI={0} Status=1 Message=Access to \\\\192.0.2.10\\scripts denied")]
+        public void ScriptThatCannotBeFetchedFailsEveryTargetWithTheCause(int taskId, string packageType, string account, string expected)
+        {
+            string output = TestEnv.Run(
+                "TaskID=" + taskId,
+                "RemoteExecutionType=PowerControl",
+                "TargetIPs=127.0.0.1;localhost",
+                "TargetConfigs=[127.0.0.1" + account + " & localhost" + account + "]",
+                "Files=[Digest=|FileType=IntelScript|Length=0|Name=" + m_name + "]",
+                "packageType=" + packageType,
+                "networkShareFile=" + m_name,
+                "useCustomNetworkShare=false",
+                "RemoteExecutionDownloadServerPath=" + TestEnv.Serve(m_files),
+                "RemoteExecutionTimeout=10");
+
+            Assert.Contains(String.Format(expected, "127.0.0.1"), output);
+            Assert.Contains(String.Format(expected, "localhost"), output);
         }
 
         [Fact]

@@ -59,6 +59,14 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
             catch (Exception e)
             {
                 // We swallow this exception to return an error status to the server instead of propagate the exception.
+                // Each target gets the cause, unless the network-share copy has already recorded it.
+                if (activityResultList.Count == 0)
+                {
+                    foreach (String ipaddress in targetIPList)
+                    {
+                        CreateActivityResultData(ipaddress, "Failed", e.Message);
+                    }
+                }
             }
             finally
             {
@@ -242,57 +250,63 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
         {
             base.DoAfterLaunch();
 
-            // Entries collected earlier are dropped so the final result lists exactly one status
-            // per target.
-            if (activityResultList != null)
+            // Same lock as the progress timer, so a report does not run while the results are
+            // rebuilt and the timer and process manager are released.
+            lock (GetSynchHandle())
             {
-                activityResultList.Clear();
-            }
+                // Entries collected earlier are dropped when a status per target follows, so the
+                // final result lists exactly one status per target; else they carry the failure.
+                if (activityResultList != null && processMgr != null)
+                {
+                    activityResultList.Clear();
+                }
 
-            foreach (String ipaddress in targetIPList)
-            {
-                // processMgr is null when Launch failed before creating it; then no per-device
-                // status is added.
+                foreach (String ipaddress in targetIPList)
+                {
+                    // processMgr is null when Launch failed before creating it; then no per-device
+                    // status is added.
+                    if (processMgr != null)
+                    {
+                        ScriptingProcessStatusInfo status = processMgr.GetProcessStatus(ipaddress);
+                        int exitCode;
+                        // Unlisted exit codes become 0, which reports "Completed".
+                        exitCode = MaskOutProcessIDs(status.ExitCode);
+                        String resultText = (exitCode == 0) ? "Completed": "Failed";
+                    
+                        String[] errorFormats =
+                        {
+                            status.ScriptingProcessStatus.ToString(),	// %1 text version of the status
+                            NLocalMsg.Get_Exception_String("AG_REMO_AMTSCRIPT_DURATION"),	// %2 text version of Duration:
+                            status.Duration.ToString(),	// %3 duration
+                            NLocalMsg.Get_Exception_String("AG_REMO_AMTSCRIPT_EXITCODE"),	// %4 text version of Exit code:
+                            GetExitCodeString(exitCode)	// %5 text version of the Exit code
+                        };
+                        StringBuilder statusResult = new StringBuilder();
+                        // The argument order matches the %1 to %5 placeholders used in the localized
+                        // text.
+                        statusResult.AppendFormat("{0} - {1} {2} - {3} {4}", errorFormats);	// This is here to keep these args for localization purposes
+                        CreateActivityResultData(ipaddress, resultText, statusResult.ToString());
+                    }
+                }
+
+
+                if (progressTimer != null)
+                {
+                    // Detaching the handler and nulling the field makes a pending callback return
+                    // early at its null check; disposing stops the timer.
+                    progressTimer.Elapsed -= new System.Timers.ElapsedEventHandler(ProgressTimerCallback);
+                    progressTimer.Dispose();
+                    progressTimer = null;
+                }
+
                 if (processMgr != null)
                 {
-                    ScriptingProcessStatusInfo status = processMgr.GetProcessStatus(ipaddress);
-                    int exitCode;
-                    // Unlisted exit codes become 0, which reports "Completed".
-                    exitCode = MaskOutProcessIDs(status.ExitCode);
-                    String resultText = (exitCode == 0) ? "Completed": "Failed";
-                    
-                    String[] errorFormats =
-                    {
-                        status.ScriptingProcessStatus.ToString(),	// %1 text version of the status
-                        NLocalMsg.Get_Exception_String("AG_REMO_AMTSCRIPT_DURATION"),	// %2 text version of Duration:
-                        status.Duration.ToString(),	// %3 duration
-                        NLocalMsg.Get_Exception_String("AG_REMO_AMTSCRIPT_EXITCODE"),	// %4 text version of Exit code:
-                        GetExitCodeString(exitCode)	// %5 text version of the Exit code
-                    };
-                    StringBuilder statusResult = new StringBuilder();
-                    // The argument order matches the %1 to %5 placeholders used in the localized
-                    // text.
-                    statusResult.AppendFormat("{0} - {1} {2} - {3} {4}", errorFormats);	// This is here to keep these args for localization purposes
-                    CreateActivityResultData(ipaddress, resultText, statusResult.ToString());
+                    processMgr.Clear();
+                    processMgr = null;
                 }
-            }
 
-
-            if (progressTimer != null)
-            {
-                // Detaching the handler and nulling the field makes a pending callback return
-                // early at its null check.
-                progressTimer.Elapsed -= new System.Timers.ElapsedEventHandler(ProgressTimerCallback);
-                progressTimer = null;
-            }
-
-            if (processMgr != null)
-            {
-                processMgr.Clear();
-                processMgr = null;
-            }
-
-            FileCleanup();
+                FileCleanup();
+            } // lock
         }
 
         /// <summary>
