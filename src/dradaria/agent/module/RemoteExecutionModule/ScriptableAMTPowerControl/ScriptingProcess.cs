@@ -16,7 +16,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
     {
         #region Native Methods
         [DllImport("kernel32.dll")]
-        private static extern bool TerminateProcess(uint hProcess, int exitCode);
+        private static extern bool TerminateProcess(IntPtr hProcess, int exitCode);
 
         [DllImport("ntdll.dll")]
         private static extern int NtQueryInformationProcess(IntPtr hProcess, int processInformationClass, ref PROCESS_BASIC_INFORMATION processBasicInformation, uint processInformationLength, out uint returnLength);
@@ -29,11 +29,11 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
         struct PROCESS_BASIC_INFORMATION
         {
             public int ExitStatus;
-            public int PebBaseAddress;
-            public int AffinityMask;
+            public IntPtr PebBaseAddress;
+            public IntPtr AffinityMask;
             public int BasePriority;
-            public uint UniqueProcessId;
-            public uint InheritedFromUniqueProcessId;
+            public IntPtr UniqueProcessId;
+            public IntPtr InheritedFromUniqueProcessId;
         }
         #endregion
 
@@ -215,15 +215,13 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
 
             try
             {
+                // Raising events is enabled before Start, so even an immediate exit is reported
+                // through Exited.
+                xProcess.EnableRaisingEvents = true;
+                xProcess.Exited += xProcess_Exited;               
                 xProcess.Start();
                 if (Logger.IsDebugEnabled)
                     Logger.Debug("Run() - xProcess started");
-
-                // Raising events is enabled after Start, so an exit in the short window before the
-                // handler attaches is not reported through Exited; Status can still observe it by
-                // polling.
-                xProcess.EnableRaisingEvents = true;
-                xProcess.Exited += xProcess_Exited;               
             }
             catch (Win32Exception w)
             {
@@ -301,19 +299,20 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
                     // InheritedFromUniqueProcessId (the parent id) is compared, so every process
                     // whose parent is the target is a child to terminate.
                     NtQueryInformationProcess(p.Handle, 0, ref pbi, (uint)Marshal.SizeOf(pbi), out bytesWritten);
-                    if (pbi.InheritedFromUniqueProcessId == processID)
+                    if ((uint)pbi.InheritedFromUniqueProcessId.ToInt64() == processID)
                     {
                         // Children are ended depth-first, before their parent, so the whole tree
                         // under the script is reached while each parent id still links it to the
                         // tree.
-                        TerminateProcessTree(p.Handle, pbi.UniqueProcessId, exitCode);
+                        TerminateProcessTree(p.Handle, (uint)pbi.UniqueProcessId.ToInt64(), exitCode);
                     }
                 }
                 catch (Exception) { }
+                finally { p.Dispose(); }
             }
 
             // The target process itself is terminated last, after all of its descendants.
-            TerminateProcess((uint)(int)hProcess, exitCode); 
+            TerminateProcess(hProcess, exitCode); 
         }
     }
 }

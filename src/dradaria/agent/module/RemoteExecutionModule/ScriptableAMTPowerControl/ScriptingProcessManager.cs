@@ -145,8 +145,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
         }
 
         /// <summary>
-        /// Finished by state, or by polling: an exit before ScriptingProcess listens for it is
-        /// not raised as an event.
+        /// Finished by state, or by polling: the Exited event may not have arrived yet.
         /// </summary>
         private static bool IsCompleted(ScriptingProcess script)
         {
