@@ -328,14 +328,14 @@ namespace dradaria.agent.module.RemoteExecutionModule
                             if(Logger.IsDebugEnabled) {
                                 Logger.DebugFormat("Preparing to execute circuit breaker job for host {0}", host);
                             }
-                            CircuitBreakerService ser = CircuitBreakerManager.CreateService(host, sp);
-                            string tMessage;
-                            bool success = mgr.Execute(ser, out tMessage);
-                            // ser.Dispose is skipped if Execute or SendDeviceResult throws; a
-                            // per-host exception is reported as that host's failure and the loop
-                            // continues.
-                            SendDeviceResult(host, tMessage, success);
-                            ser.Dispose();
+                            using(CircuitBreakerService ser = CircuitBreakerManager.CreateService(host, sp)) {
+                                string tMessage;
+                                bool success = mgr.Execute(ser, out tMessage);
+                                // ser is disposed even if Execute or SendDeviceResult throws; a
+                                // per-host exception is reported as that host's failure and the
+                                // loop continues.
+                                SendDeviceResult(host, tMessage, success);
+                            }
                         }
                         catch(Exception ex) {
                             if(Logger.IsDebugEnabled)
