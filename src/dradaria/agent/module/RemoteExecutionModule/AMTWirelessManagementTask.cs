@@ -543,7 +543,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
             uint[] interfaceHandles;
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
-                CreateDeviceResult(targetUri, "Failed", NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_INT"));
                 return true;
             }
 
@@ -686,7 +685,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
-                CreateDeviceResult(targetUri, "Failed", NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_INT"));
                 return false;
             }
 
