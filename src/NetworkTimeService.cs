@@ -10,6 +10,7 @@ public class NetworkTimeService : System.Web.Services.Protocols.SoapHttpClientPr
 
 	/// <summary>
 	/// Invokes a web method, retrying twice when a network error occurs, and logs the call.
+	/// A time set is not resent: its timestamps would be stale.
 	/// </summary>
 	protected new object[] Invoke(string methodName, object[] parameters)
 	{
@@ -24,6 +25,10 @@ public class NetworkTimeService : System.Web.Services.Protocols.SoapHttpClientPr
 			}
 			catch (System.Net.WebException)
 			{
+				if (methodName == "SetHighAccuracyTimeSynch")
+				{
+					throw;
+				}
 			}
 		}
 		if (!succeeded)
