@@ -543,6 +543,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             uint[] interfaceHandles;
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
+                CreateDeviceResult(targetUri, "Failed", NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_INT"));
                 return true;
             }
 
@@ -685,6 +686,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
+                CreateDeviceResult(targetUri, "Failed", NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_INT"));
                 return false;
             }
 
