@@ -101,10 +101,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
                                 "RemoteControlTaskId",
                                 m_strTaskId);
 
-            // The same key was already written above; writing it again leaves the value unchanged.
             ihConfig.WriteValue(CONFIG_SECTION, 
-                                "UninstallVnc", 
-                                m_strUninstallVNC);
+                                "UnInstallAgent", 
+                                m_strUnInstallAgent);
             
 
             ihConfig.WriteValue(CONFIG_SECTION,
