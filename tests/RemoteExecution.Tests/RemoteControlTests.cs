@@ -115,6 +115,54 @@ namespace RemoteExecution.Tests
         }
 
         [Fact]
+        public void DisconnectUnattendedWritesTheAgentUninstallRequestForTheStub()
+        {
+            string output = TestEnv.Run(Unattended(907, "DisconnectUnattended", "VNC", 0, 0, "UninstallVnc=DoNotUninstall", "UnInstallAgent=True"));
+
+            Assert.Contains("Status=0 Message=Remote control session started.", output);
+            Assert.Contains("UnInstallAgent=True" + Environment.NewLine, File.ReadAllText("C:/" + m_folder + "/RemoteControlStub.log"));
+        }
+
+        /// <summary>
+        /// Two remote targets in one task, each with the stub config. A remote ADMIN$ share is the
+        /// folder /&lt;ip&gt;/ADMIN$; the WMI stand-in calls a target 64-bit as this machine is, the
+        /// psexec launch when it has a syswow64 folder (names are case-sensitive here), so there
+        /// the second target is 32-bit.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EveryTargetOfATaskStartsTheStubAlsoA32BitOneAfterA64BitOne(bool psexec)
+        {
+            string first = "192.0.2.31", second = "192.0.2.32", psexecFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "psexec.sh");
+            foreach (string folder in new[] { first + "/ADMIN$/system32", first + "/ADMIN$/SysWOW64", first + "/ADMIN$/syswow64", second + "/ADMIN$/system32", psexec ? null : second + "/ADMIN$/SysWOW64" }.Where(f => f != null))
+            {
+                Directory.CreateDirectory("/" + folder);
+            }
+            // The psexec stand-in (a script: Mono would run a .exe as an assembly) reports the
+            // stub's success where the agent copied the stub config on the targets.
+            File.WriteAllText(psexecFile, "#!/bin/sh\nfor c in /" + first + "/ADMIN\\$/*/RemoteControlStub.conf /" + second + "/ADMIN\\$/*/RemoteControlStub.conf; do\n  [ -f \"$c\" ] && echo 1 > \"${c%/*}/RemoteControl.rc908\"\ndone\n");
+            Process.Start("chmod", "+x " + psexecFile).WaitForExit();
+            try
+            {
+                string output;
+                using (TestEnv.Settings("IsUsingPsexec", psexec ? "true" : "false", "PsexecFileName", "psexec.sh"))
+                {
+                    output = TestEnv.Run(Unattended(908, "DisconnectUnattended", "VNC", 0, 0, "UninstallVnc=DoNotUninstall", "TargetIPs=" + first + ";" + second, "RemoteExecutionWorkingDirectory="));
+                }
+
+                Assert.Contains("DeviceURI=" + first + " Status=0 Message=Remote control session started.", output);
+                Assert.Contains("DeviceURI=" + second + " Status=0 Message=Remote control session started.", output);
+            }
+            finally
+            {
+                File.Delete(psexecFile);
+                Directory.Delete("/" + first, true);
+                Directory.Delete("/" + second, true);
+            }
+        }
+
+        [Fact]
         public void GenericVncConnectRelaysTheServerPortUntilTheDisconnect()
         {
             int vncPort = TestEnv.FreePort(), serverPort = TestEnv.FreePort();

@@ -704,9 +704,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			}
 			finally
 			{
-				// Cleanup runs on success and on failure alike. It deletes the local key and
-				// config copies and the copied files on the target, and it removes the folder only
-				// if this call created it.
+				// Cleanup runs on success and on failure alike. It deletes the copied files on the
+				// target (after the last target also the local key and config copies), and it
+				// removes the folder only if this call created it.
 				RemoteDeviceCleanup(remoteRegCmd, wnetConnection, bCreatedDirectory, szPath);
 				if (wnetConnection != null)
 				{
@@ -748,18 +748,15 @@ namespace dradaria.agent.module.RemoteExecutionModule
 					{
 						string arr = Environment.SystemDirectory;
 						// On the local machine, 64-bit is inferred from the presence of a SysWOW64
-						// folder beside the system directory. m_64bit is never reset to false
-						// here, so a value set by an earlier target stays.
-						if (FileIOHelper.DirectoryExists(null, arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64"))
-							m_64bit = true;
+						// folder beside the system directory.
+						m_64bit = FileIOHelper.DirectoryExists(null, arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64");
 					}
 					else
 					{
 						wnetConnection = new WNetConnection(m_domain_and_user, m_password, targetIP, m_remoteDrive);
 						// For a remote target, 64-bit is inferred from the presence of syswow64
 						// under the target's ADMIN$ share.
-						if (FileIOHelper.DirectoryExists(wnetConnection, @"\\" + targetIP + @"\ADMIN$\syswow64"))
-							m_64bit = true;
+						m_64bit = FileIOHelper.DirectoryExists(wnetConnection, @"\\" + targetIP + @"\ADMIN$\syswow64");
 					}
 					if (Logger.IsDebugEnabled)
 					{
@@ -930,15 +927,17 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			string privateKeyFilepath = targetPath + @"\" + privateKeyFilename;
 			string stubConfigFilepath = targetPath + @"\" + RemoteControlTask.REMOTECONTROL_STUBFILE;
 
-			if (File.Exists(remoteControlDir + @"\" + privateKeyFilename))
+			// The local key and config serve every target, so only the last target removes them.
+			bool lastTarget = m_targetIPList.IndexOf(targetDevice) == m_targetIPList.Count - 1;
+			if (lastTarget && File.Exists(remoteControlDir + @"\" + privateKeyFilename))
 			{
 				File.Delete(remoteControlDir + @"\" + privateKeyFilename);
 			}
-			if (File.Exists(remoteControlDir + @"\" + RemoteControlTask.REMOTECONTROL_STUBFILE))
+			if (lastTarget && File.Exists(remoteControlDir + @"\" + RemoteControlTask.REMOTECONTROL_STUBFILE))
 			{
 				File.Delete(remoteControlDir + @"\" + RemoteControlTask.REMOTECONTROL_STUBFILE);
 			}
-			if (Directory.Exists(remoteControlDir))
+			if (lastTarget && Directory.Exists(remoteControlDir))
 			{
 				// Directory.Delete succeeds only on an empty folder, which is why the two files
 				// above are removed first.
