@@ -517,8 +517,10 @@ namespace dradaria.agent.module.RemoteExecutionModule
 				}
 				// Keyed by target host, so a second tunnel to the same host overwrites the stored
 				// process id.
-				RegistryKey rk = Registry.LocalMachine.CreateSubKey(SSHProcessKey + @"\" + m_targetHostname);
-				rk.SetValue("SshProcessId", p.Id);
+				using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(SSHProcessKey + @"\" + m_targetHostname))
+				{
+					rk.SetValue("SshProcessId", p.Id);
+				}
 
 				// flag ssh tunnel process created successfully
 				success = true;

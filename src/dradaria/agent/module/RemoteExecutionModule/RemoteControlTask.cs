@@ -573,9 +573,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
 						else
 						{
 							RegistryKey baseKey = Registry.LocalMachine;
-							RegistryKey remoteControl = baseKey.OpenSubKey(privateKey);
+							RegistryKey remoteControl = baseKey.OpenSubKey(privateKey, true);
 							string privateKeyFullFilename = (string)remoteControl.GetValue("PrivateKeyFullFilename");
-							FileIOHelper.Delete(null, szPath + "\\" + privateKeyFullFilename);
+							FileIOHelper.Delete(null, szPath + "\\" + Path.GetFileName(privateKeyFullFilename));
 							remoteControl.DeleteValue(REGVAL_STATUS);
 						}
 					}
@@ -882,6 +882,17 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			finally
 			{
 				RemoteDeviceCleanup(null, wnetConnection, previousOutputDirCreated, targetPath);
+				// CopyFiles put the stub of a 64-bit remote target in the system32 folder instead.
+				if (m_64bit && !launchRemoteExecutionOnAppliance && targetPath != "")
+				{
+					try
+					{
+						FileIOHelper.Delete(wnetConnection, targetPath.Replace(SYS64DIR, SYS32DIR) + @"\" + STUB_FILENAME);
+					}
+					catch
+					{
+					}
+				}
 				if (wnetConnection != null)
 				{
 					wnetConnection.Disconnect();
@@ -1443,6 +1454,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             finally
             {
                 mutexStub.ReleaseMutex();
+                mutexStub.Close();
             }
 
             // copy private key file
@@ -1563,6 +1575,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     finally
                     {
                         mutex.ReleaseMutex();
+                        mutex.Close();
                     }
                 }
             }
@@ -1925,9 +1938,11 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			// case-sensitive.
 			if ((m_strRCType != RemoteControlTask.RC_TYPE_VNC) && (m_strRCType != RemoteControlTask.RC_TYPE_RSM) && (m_strRCType != null) && (m_strRCType != ""))
 			{
+				TcpClient socket = null;
+				TcpClient socket2 = null;
 				try
 				{
-					TcpClient socket = new TcpClient();
+					socket = new TcpClient();
 
 					socket.ReceiveTimeout = 10000;
 					socket.SendTimeout = 10000;
@@ -1962,7 +1977,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							m_strHostPort2.Trim();
 						if (!string.IsNullOrEmpty(m_strHostPort2))
 						{
-							TcpClient socket2 = new TcpClient();
+							socket2 = new TcpClient();
 
 							socket2.ReceiveTimeout = 10000;
 							socket2.SendTimeout = 10000;
@@ -1977,6 +1992,13 @@ namespace dradaria.agent.module.RemoteExecutionModule
 						Logger.Error("TestServerAvailability() got exception: ", e);
 					}
 					bRetVal = false;
+				}
+				finally
+				{
+					if (socket2 != null)
+						socket2.Close();
+					if (socket != null)
+						socket.Close();
 				}
 				if (bRetVal)
 				{

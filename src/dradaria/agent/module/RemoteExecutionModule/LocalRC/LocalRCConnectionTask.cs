@@ -186,11 +186,12 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 		protected virtual bool CheckConnectivity(out string errorMessage)
 		{
 			errorMessage = null;
+			TcpClient service = null;
 
 			try 
 			{
 				// Open a Tcp client
-				TcpClient service = new TcpClient();
+				service = new TcpClient();
 
 				// Increase the socket timeout 
 				service.ReceiveTimeout = 10000;
@@ -221,6 +222,13 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 				// Nothing is there or it is listening on a different host/port.
 				errorMessage = ex.Message;
 			} 
+			finally
+			{
+				if (service != null)
+				{
+					service.Close();
+				}
+			}
 			
 			return false;
 		}
