@@ -372,17 +372,8 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                     else
                     {
-                        // A read-only copy left by an earlier run refuses the overwrite, so it is
-                        // made writable first.
-                        if (FileIOHelper.FileExists(null, strTarget))
-                        {
-                            File.SetAttributes(strTarget, FileAttributes.Normal);
-                        }
-                        File.Copy(strSource, strTarget, m_bOverwrite);
-                        if (m_readonly)
-                        {
-                            File.SetAttributes(strTarget, FileAttributes.ReadOnly);
-                        }
+                        // Replaces also a read-only copy left by an earlier run.
+                        FileIOHelper.Copy(null, strSource, strTarget, m_readonly);
                     }
 
                 }
