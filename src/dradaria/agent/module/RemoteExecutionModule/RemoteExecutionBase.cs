@@ -204,11 +204,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 return;
             }
 
-            String strValue = data;            
-            
             try
             {
-                value = Convert.ToInt32(strValue);
+                value = Convert.ToInt32(data);
             }
             catch
             {
@@ -340,7 +338,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         {
             string fullDownloadPath = url + fileName;
 
-            if (!(fileName.Contains(" ".ToString())))  //HttpUtility.UrlEncode spaces with "+" instead of %20.
+            if (!(fileName.Contains(" ")))  //HttpUtility.UrlEncode spaces with "+" instead of %20.
             {
                 string fixedFileName = HttpUtility.UrlEncode(fileName); 
                 fullDownloadPath = url + fixedFileName;
@@ -1288,7 +1286,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             if (activityResultList.Count != 0)
             {
                 activityResultList.ToArray(typeof(T_ActivityResult2));
-                remoteExecutionTaskResult.DeviceResults = (T_ActivityResult[])(T_ActivityResult2[])activityResultList.ToArray(typeof(T_ActivityResult2));
+                remoteExecutionTaskResult.DeviceResults = (T_ActivityResult2[])activityResultList.ToArray(typeof(T_ActivityResult2));
             }
 
             if (Logger.IsDebugEnabled)
