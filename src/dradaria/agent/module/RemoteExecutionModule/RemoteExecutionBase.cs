@@ -706,7 +706,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             {
                 String providedIPs = null;
                 ParseParameter(taskParameter, KEY_TARGETIPS, ref providedIPs);
-                m_targetIPs = providedIPs.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                m_targetIPs = providedIPs.Split(new char[] { IP_SEPARATOR }, StringSplitOptions.RemoveEmptyEntries);
                 if (m_targetIPs == null || m_targetIPs.Length == 0)
                 {
                     throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_019", 2) + ": " + providedIPs);
@@ -1375,7 +1375,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
                         if (isLocal)
                         {
-                            String stubTargetFilePath = target.Drive + ":\\" + target.workDir + "\\RemoteExecStub.EXE";
+                            String stubTargetFilePath = target.Drive + ":\\" + target.workDir + "\\" + STUB_FILENAME;
 
                             if (Logger.IsDebugEnabled)
                             {
