@@ -1341,15 +1341,15 @@ namespace dradaria.agent.module.RemoteExecutionModule
             }
 
             String drive = target.Drive;
-            String remoteIP = "";
+            String remoteDir = "";
 
             if (String.IsNullOrEmpty(target.workDir))
             {
-                remoteIP = "\\\\" + target.IP + "\\" + drive;
+                remoteDir = "\\\\" + target.IP + "\\" + drive;
             }
             else
             {
-                remoteIP = "\\\\" + target.IP + "\\" + drive + "\\" + target.workDir ;
+                remoteDir = "\\\\" + target.IP + "\\" + drive + "\\" + target.workDir ;
             }
 
             DirectoryInfo dirInfo = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
@@ -1386,7 +1386,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                         }
                         else
                         {
-                            String stubTargetFilePath = remoteIP + @"\" + STUB_FILENAME;
+                            String stubTargetFilePath = remoteDir + @"\" + STUB_FILENAME;
 
                             if (Logger.IsDebugEnabled)
                             {
@@ -1424,7 +1424,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                     else
                     {
-                        String targetPath = remoteIP + @"\" + exe.Name;
+                        String targetPath = remoteDir + @"\" + exe.Name;
 
                         if (Logger.IsDebugEnabled)
                         {
