@@ -244,12 +244,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
             }
             else if (String.Compare(value, "RemoteControl") == 0)
             {
-                string value1 = "";
+                string rcTaskValue = "";
                 string rcTypeValue = "";
-                ParseParameter(taskParameter, "RemoteControlTask", ref value1);
+                ParseParameter(taskParameter, "RemoteControlTask", ref rcTaskValue);
                 // RemoteControlType is only required for unattended tasks; for others rcTypeValue
                 // stays "" and falls through to the "RC" + task + "Factory" name.
-                if (value1.Contains("Unattended"))
+                if (rcTaskValue.Contains("Unattended"))
                 {
                     ParseParameter(taskParameter, "RemoteControlType", ref rcTypeValue);
                 }
@@ -259,52 +259,52 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 if (Logger.IsDebugEnabled)
                     Logger.DebugFormat("GetActionName: strRCType = {0}", rcTypeValue);
                 if (Logger.IsDebugEnabled)
-                    Logger.DebugFormat("GetActionName: strControlType = {0}", value1);
+                    Logger.DebugFormat("GetActionName: strControlType = {0}", rcTaskValue);
                 // execute control center specific task directly
                 // connection to local device
-                if ((value1 == "ConnectUnattended") &&
+                if ((rcTaskValue == "ConnectUnattended") &&
                     (rcTypeValue == "RemoteDesktop") && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalRemoteDesktopTask();
                 }
-                else if ((value1 == "ConnectUnattended") &&
+                else if ((rcTaskValue == "ConnectUnattended") &&
                     (rcTypeValue == "Remote Support Manager") && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalRSMConnectionTask();
                 }
-                else if ((value1 == "ConnectUnattended") &&
+                else if ((rcTaskValue == "ConnectUnattended") &&
                     (rcTypeValue == "VNC") && isSoluteAgent && ApplianceConfig.Instance.UseNewVNC)
                 {
                     remoteExecutionBaseInstance = new LocalVNCConnectionTask();
                 }
-                else if ((value1 == "ConnectUnattended") &&
+                else if ((rcTaskValue == "ConnectUnattended") &&
                     (rcTypeValue == "Web") && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalWebPageRCConnectionTask();
                 }
-                else if ((value1 == "ConnectUnattended") &&
+                else if ((rcTaskValue == "ConnectUnattended") &&
                     (rcTypeValue.Equals("Generic", StringComparison.OrdinalIgnoreCase)) && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalGenericRCConnectionTask();
                 }
-                else if ((value1 == "ConnectUnattended") && (rcTypeValue == "Web") && singleHost && (!Utility.IsLocalHost(targetIP)))
+                else if ((rcTaskValue == "ConnectUnattended") && (rcTypeValue == "Web") && singleHost && (!Utility.IsLocalHost(targetIP)))
                 {
                     remoteExecutionBaseInstance = new RemoteWebPageRCConnectionTask();
                 }
-                else if (value1 == "InstScriptLogic" && isSoluteAgent)
+                else if (rcTaskValue == "InstScriptLogic" && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalRSMInstallationTask();
                 }
-                else if (value1 == "UnInstScriptLogic" && isSoluteAgent)
+                else if (rcTaskValue == "UnInstScriptLogic" && isSoluteAgent)
                 {
                     remoteExecutionBaseInstance = new LocalRSMInstallationTask();
                 }
-                else if (value1 == "DisconnectUnattended" && isSoluteAgent &&
+                else if (rcTaskValue == "DisconnectUnattended" && isSoluteAgent &&
                     (rcTypeValue == "Remote Support Manager" || rcTypeValue == "RemoteDesktop" || rcTypeValue == "VNC"))
                 {
                     remoteExecutionBaseInstance = new LocalRCDisconnectionTask();
                 }
-                else if ((value1 == "DisconnectUnattended") && (rcTypeValue == "Web") && singleHost && (!Utility.IsLocalHost(targetIP)))
+                else if ((rcTaskValue == "DisconnectUnattended") && (rcTypeValue == "Web") && singleHost && (!Utility.IsLocalHost(targetIP)))
                 {
                     remoteExecutionBaseInstance = new LocalRCDisconnectionTask();
                 }
@@ -313,7 +313,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     rcTypeValue == "Generic" || rcTypeValue == "GenericVNC")
                 {
                     //Generic stuff
-                    if (value1.Contains("Disconnect"))
+                    if (rcTaskValue.Contains("Disconnect"))
                     {
                         className = "RCDisconnectGenericFactory";
                     }
@@ -323,7 +323,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                 }
                 else
-                    className = "RC" + value1 + "Factory";
+                    className = "RC" + rcTaskValue + "Factory";
             }
             else if (String.Compare(value, "PowerControl") == 0 ||
                 String.Compare(value, "BulkPowerControl") == 0)
