@@ -17,7 +17,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         {
             string content = "";
             // Fallback name, used when there is no "Files" entry or its list is empty.
-            string file1Path = "Output-" + DateTime.Now.ToString("yyyy-MMM-dd-HH-mm-ss") + ".txt";
+            string testCasePath = "Output-" + DateTime.Now.ToString("yyyy-MMM-dd-HH-mm-ss") + ".txt";
             try
             {
                 foreach (DictionaryEntry parameter in taskParameter)
@@ -38,7 +38,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                                 inputs = inputs + "Name=" + file.Name;
                                 // Dated to the day only, so later runs for the same file overwrite
                                 // this test case (the writer is opened with append false).
-                                file1Path = file.Name + "-TestCase-" + DateTime.Now.ToString("yyyy-MMM-dd") + ".txt";
+                                testCasePath = file.Name + "-TestCase-" + DateTime.Now.ToString("yyyy-MMM-dd") + ".txt";
                             }
                             else{ inputs = inputs + "Name=" + file.Name + " & "; }
                         }
@@ -51,9 +51,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
                         foreach (KeyValuePair<string, Dictionary<string, string>> objectEntry in input)
                         {
                             string data = "";
-                            foreach (KeyValuePair<string, string> data2 in objectEntry.Value)
+                            foreach (KeyValuePair<string, string> setting in objectEntry.Value)
                             {
-                                data = data + data2.Key + "=" + data2.Value + "|";
+                                data = data + setting.Key + "=" + setting.Value + "|";
                             }
                             // Drops the trailing "|" separator; an empty inner dictionary leaves
                             // data empty, and the target is written with no settings.
@@ -77,8 +77,8 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
             try
             {
-                FileInfo file1 = new FileInfo(file1Path);
-                using (StreamWriter objWriter = new StreamWriter(file1.FullName, false, Encoding.Default))
+                FileInfo testCaseFile = new FileInfo(testCasePath);
+                using (StreamWriter objWriter = new StreamWriter(testCaseFile.FullName, false, Encoding.Default))
                 {
                     objWriter.WriteLine(content);
                     objWriter.Close();
