@@ -68,7 +68,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Wireless Management"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)wmService);
+                    ServiceSetup(wmService);
                 }
                 return wmService;
             }
@@ -85,7 +85,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Security Administrator"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)securAdminSrv);
+                    ServiceSetup(securAdminSrv);
                 }
                 return securAdminSrv;
             }
@@ -102,7 +102,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Network Administrator"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)netAdminSrv);
+                    ServiceSetup(netAdminSrv);
                 }
                 return netAdminSrv;
             }
@@ -608,7 +608,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         private bool IsDeviceInSZeroMode()
         {
             NARemoteControlService rcSrv = new NARemoteControlService();
-            this.ServiceSetup((SoapHttpClientProtocol)rcSrv, "RemoteControlService");
+            this.ServiceSetup(rcSrv, "RemoteControlService");
 
             // 255 is only the initial value. It is used only when the call returns status 0 and
             // has filled it in.
@@ -979,7 +979,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             string fwVersionString = "";
 
             GeneralInfoService infoSrv = new GeneralInfoService(targetUri);
-            this.ServiceSetup((SoapHttpClientProtocol)infoSrv, "GeneralInfoService");
+            this.ServiceSetup(infoSrv, "GeneralInfoService");
 
             infoSrv.GetCoreVersion(out fwVersionString);
 
