@@ -640,7 +640,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             {
                 return;
             }
-            INTEL_PT_STATUS status = 0;
+            INTEL_PT_STATUS status = AMTConstants.INTEL_PT_STATUS.SUCCESS;
             // Then remove all the existing profiles.
             string[] profileNames;
             if (!this.GetProfileNames(out profileNames))
@@ -652,18 +652,18 @@ namespace dradaria.agent.module.RemoteExecutionModule
             foreach (string str in profileNames)
             {
                 status = this.RemoveWirelessProfile(str);
-                if (status != 0)
+                if (status != AMTConstants.INTEL_PT_STATUS.SUCCESS)
                 {
                     break;
                 }
             }
             // Then add the new profiles.
-            if ((status == 0) && (profiles != null))
+            if ((status == AMTConstants.INTEL_PT_STATUS.SUCCESS) && (profiles != null))
             {
                 foreach (ProfileType profile in profiles)
                 {
                     status = this.AddWirelessProfile(profile);
-                    if (status != 0)
+                    if (status != AMTConstants.INTEL_PT_STATUS.SUCCESS)
                     {
                         break;
                     }
