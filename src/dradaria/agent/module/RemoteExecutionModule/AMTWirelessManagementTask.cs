@@ -539,7 +539,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
         /// <returns></returns>
         private bool IsWirelesslyConnected()
         {
-            bool result = false;
             uint[] interfaceHandles;
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
@@ -561,7 +560,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
