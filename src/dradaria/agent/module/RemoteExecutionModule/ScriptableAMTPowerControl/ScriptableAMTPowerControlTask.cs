@@ -92,7 +92,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.ScriptableAMTPowerControl
                 throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_017", 2) + ":" + timeout_s);
             }
 
-            // Exactly one file must be given; the rest of the task reads only m_fileList[0].
+            // Exactly one file must be given; the rest of the task reads only files[0].
             if (files.Count == 0 || files.Count != 1)
             {
                 throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_018", 2) + files.Count.ToString());
