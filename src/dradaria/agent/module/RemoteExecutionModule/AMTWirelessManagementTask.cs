@@ -68,7 +68,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Wireless Management"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)wmService);
+                    ServiceSetup(wmService);
                 }
                 return wmService;
             }
@@ -85,7 +85,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Security Administrator"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)securAdminSrv);
+                    ServiceSetup(securAdminSrv);
                 }
                 return securAdminSrv;
             }
@@ -102,7 +102,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     {
                         throw new Exception(String.Format(NLocalMsg.Get_Exception_String("AG_REMO_AMTWIRELESS_SRV"), "Network Administrator"));
                     }
-                    ServiceSetup((SoapHttpClientProtocol)netAdminSrv);
+                    ServiceSetup(netAdminSrv);
                 }
                 return netAdminSrv;
             }
@@ -539,7 +539,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
         /// <returns></returns>
         private bool IsWirelesslyConnected()
         {
-            bool result = false;
             uint[] interfaceHandles;
             if (!GetInterfaceHandles(NetAdminSrv, out interfaceHandles))
             {
@@ -561,7 +560,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                     }
                 }
             }
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -608,7 +607,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         private bool IsDeviceInSZeroMode()
         {
             NARemoteControlService rcSrv = new NARemoteControlService();
-            this.ServiceSetup((SoapHttpClientProtocol)rcSrv, "RemoteControlService");
+            this.ServiceSetup(rcSrv, "RemoteControlService");
 
             // 255 is only the initial value. It is used only when the call returns status 0 and
             // has filled it in.
@@ -640,7 +639,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             {
                 return;
             }
-            INTEL_PT_STATUS status = 0;
+            INTEL_PT_STATUS status = AMTConstants.INTEL_PT_STATUS.SUCCESS;
             // Then remove all the existing profiles.
             string[] profileNames;
             if (!this.GetProfileNames(out profileNames))
@@ -652,18 +651,18 @@ namespace dradaria.agent.module.RemoteExecutionModule
             foreach (string str in profileNames)
             {
                 status = this.RemoveWirelessProfile(str);
-                if (status != 0)
+                if (status != AMTConstants.INTEL_PT_STATUS.SUCCESS)
                 {
                     break;
                 }
             }
             // Then add the new profiles.
-            if ((status == 0) && (profiles != null))
+            if ((status == AMTConstants.INTEL_PT_STATUS.SUCCESS) && (profiles != null))
             {
                 foreach (ProfileType profile in profiles)
                 {
                     status = this.AddWirelessProfile(profile);
-                    if (status != 0)
+                    if (status != AMTConstants.INTEL_PT_STATUS.SUCCESS)
                     {
                         break;
                     }
@@ -979,7 +978,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             string fwVersionString = "";
 
             GeneralInfoService infoSrv = new GeneralInfoService(targetUri);
-            this.ServiceSetup((SoapHttpClientProtocol)infoSrv, "GeneralInfoService");
+            this.ServiceSetup(infoSrv, "GeneralInfoService");
 
             infoSrv.GetCoreVersion(out fwVersionString);
 
