@@ -131,9 +131,9 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
                 Logger.Info("Calling delegate to start UDP and HTTPS tunnels");
 
                 // The tunnel properties are submitted synchronously through the delegate on this
-                // thread despite the variable name.
-                var newthread = new DelegateFroTunnelParametersInfo(UIMessageExchange.tunnelPropertiesSubmit);
-                newthread(tunnelProperties);
+                // thread.
+                var tunnelProperty = new DelegateFroTunnelParametersInfo(UIMessageExchange.tunnelPropertiesSubmit);
+                tunnelProperty(tunnelProperties);
 
                 Logger.Info("Finished creating properties for UDP and HTTPS tunnels");
 
