@@ -135,12 +135,12 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 				parameters.TargetHost = targetHost;
 			}
 			
-			string exchangeType = null;
-			this.ParseParameter(taskParameter, KEY_EXECTYPE, ref exchangeType, "");
+			string executionType = null;
+			this.ParseParameter(taskParameter, KEY_EXECTYPE, ref executionType, "");
 
 			// Only "RemoteControl" jobs fill tunnelProperties; for other exec types it keeps its
 			// defaults when later handed to the UI.
-			if (exchangeType.Equals("RemoteControl"))
+			if (executionType.Equals("RemoteControl"))
 			{
 				try
 				{
