@@ -39,7 +39,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
                 }
 				// Written before the UDP/HTTPS shutdown, so the task reports success even if that
 				// later step fails.
-				CreateActivityResultData( this.targetIP , 0, "Tunnel disconnected." ); 
+				CreateActivityResultData( this.targetIP , (uint)RC_TASK_SUCCESS, "Tunnel disconnected." ); 
 
 				// shut down the UDP and HTTPS tunnels of this task
 				try

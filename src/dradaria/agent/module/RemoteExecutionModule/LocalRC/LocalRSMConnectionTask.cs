@@ -35,7 +35,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
             {
                 if (Logger.IsWarnEnabled) Logger.Warn("RemoteControlMaintenace RSM is busy; could not connect.");
                 // On timeout a single device result with status 1 is returned instead of throwing.
-                CreateActivityResultData(parameters.TargetHost, 1u, "Could not connect because RSM remote control maintanance is in progress.");
+                CreateActivityResultData(parameters.TargetHost, (uint)RC_TASK_FAILURE, "Could not connect because RSM remote control maintanance is in progress.");
                 return GenerateTaskResult();
             }
 

@@ -21,12 +21,12 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
                 // for WinAgent. In both cases the tunnel is never submitted.
                 if (ApplianceConfig.Instance.DeployType != ApplianceConfig.AgentDeployType.WinAgent)
                 {
-                    CreateActivityResultData(parameters.TargetHost, 999, msg);
+                    CreateActivityResultData(parameters.TargetHost, (uint)CONNECTIVITY_FAILURE_ERROR_CODE, msg);
                     return;
                 }
                 else
                 {
-                    CreateActivityResultData(parameters.TargetHost, 1, msg);
+                    CreateActivityResultData(parameters.TargetHost, (uint)RC_TASK_FAILURE, msg);
                     return;
                 }                
             }

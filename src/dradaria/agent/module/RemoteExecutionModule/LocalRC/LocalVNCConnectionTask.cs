@@ -53,7 +53,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 					Logger.Warn("RemoteControlMaintenace VNC is busy; could not connect.");
 				}
 				// Status 1 matches RC_TASK_FAILURE.
-				base.CreateActivityResultData(base.parameters.TargetHost, 1, "Could not connect because VNC remote control maintanance is in progress.");
+				base.CreateActivityResultData(base.parameters.TargetHost, (uint)RC_TASK_FAILURE, "Could not connect because VNC remote control maintanance is in progress.");
 				return base.GenerateTaskResult();
 			}
 			else
