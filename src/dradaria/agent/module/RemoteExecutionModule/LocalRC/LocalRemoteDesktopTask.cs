@@ -13,7 +13,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 
             // The desktop service must answer on the target host and port before the tunnel is
             // opened. Any message from the check is replaced by the fixed error below.
-            bool canAccessLocalRcApp = NetworkingUtil.checkIfApplicationIsAccesible(parameters.TargetHost, Convert.ToInt32(parameters.TargetPort), out msg);
+            bool canAccessLocalRcApp = NetworkingUtil.checkIfApplicationIsAccesible(parameters.TargetHost, parameters.TargetPort, out msg);
             if (canAccessLocalRcApp == false)
             {
                 msg = RDP_APPLICATION_CONNECT_ERROR;
