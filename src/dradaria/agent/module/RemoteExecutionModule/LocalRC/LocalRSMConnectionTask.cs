@@ -35,7 +35,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
             {
                 if (Logger.IsWarnEnabled) Logger.Warn("RemoteControlMaintenace RSM is busy; could not connect.");
                 // On timeout a single device result with status 1 is returned instead of throwing.
-                CreateActivityResultData(parameters.TargetHost, 1u, "Could not connect because RSM remote control maintanance is in progress.");
+                CreateActivityResultData(parameters.TargetHost, (uint)RC_TASK_FAILURE, "Could not connect because RSM remote control maintanance is in progress.");
                 return GenerateTaskResult();
             }
 
@@ -131,9 +131,9 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
                 Logger.Info("Calling delegate to start UDP and HTTPS tunnels");
 
                 // The tunnel properties are submitted synchronously through the delegate on this
-                // thread despite the variable name.
-                var newthread = new DelegateFroTunnelParametersInfo(UIMessageExchange.tunnelPropertiesSubmit);
-                newthread(tunnelProperties);
+                // thread.
+                var tunnelProperty = new DelegateFroTunnelParametersInfo(UIMessageExchange.tunnelPropertiesSubmit);
+                tunnelProperty(tunnelProperties);
 
                 Logger.Info("Finished creating properties for UDP and HTTPS tunnels");
 

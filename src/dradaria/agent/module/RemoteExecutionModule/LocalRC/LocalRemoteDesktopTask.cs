@@ -13,7 +13,7 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
 
             // The desktop service must answer on the target host and port before the tunnel is
             // opened. Any message from the check is replaced by the fixed error below.
-            bool canAccessLocalRcApp = NetworkingUtil.checkIfApplicationIsAccesible(parameters.TargetHost, Convert.ToInt32(parameters.TargetPort), out msg);
+            bool canAccessLocalRcApp = NetworkingUtil.checkIfApplicationIsAccesible(parameters.TargetHost, parameters.TargetPort, out msg);
             if (canAccessLocalRcApp == false)
             {
                 msg = RDP_APPLICATION_CONNECT_ERROR;
@@ -21,12 +21,12 @@ namespace dradaria.agent.module.RemoteExecutionModule.LocalRC
                 // for WinAgent. In both cases the tunnel is never submitted.
                 if (ApplianceConfig.Instance.DeployType != ApplianceConfig.AgentDeployType.WinAgent)
                 {
-                    CreateActivityResultData(parameters.TargetHost, 999, msg);
+                    CreateActivityResultData(parameters.TargetHost, (uint)CONNECTIVITY_FAILURE_ERROR_CODE, msg);
                     return;
                 }
                 else
                 {
-                    CreateActivityResultData(parameters.TargetHost, 1, msg);
+                    CreateActivityResultData(parameters.TargetHost, (uint)RC_TASK_FAILURE, msg);
                     return;
                 }                
             }
