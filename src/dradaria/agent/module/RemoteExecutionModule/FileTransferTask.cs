@@ -549,23 +549,23 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
         public override void CleanUp(Hashtable taskParameter)
         {
-            ArrayList ai;
+            ArrayList fileList;
             // For a network share, only the one file named in the task parameters is released from
             // the cache.
             if (m_useNetworkShare)
             {
                 ExeFile fileToDelete = new ExeFile((string)taskParameter[Keys.networkShareFile], string.Empty, 0, string.Empty);
-                ai = new ArrayList();
-                ai.Add(fileToDelete);
+                fileList = new ArrayList();
+                fileList.Add(fileToDelete);
             } else
             {
-                ai = (ArrayList) taskParameter[Keys.Files];
+                fileList = (ArrayList) taskParameter[Keys.Files];
             }
 
             // When the task parameters list no files, there is nothing to release.
-            if (null != ai)
+            if (null != fileList)
             {
-                CleanUpDownloadedFiles(ai);
+                CleanUpDownloadedFiles(fileList);
             }
         }
 
