@@ -88,28 +88,28 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
                         xtw.WriteStartElement(START_TIME, String.Empty);
                         if (!String.IsNullOrEmpty(this.processStartTime))
-                            xtw.WriteString(this.processStartTime.ToString());
+                            xtw.WriteString(this.processStartTime);
                         else
                             xtw.WriteString("");
                         xtw.WriteEndElement();
 
                         xtw.WriteStartElement(FINISH_TIME, String.Empty);
                         if (!String.IsNullOrEmpty(this.processFinishTime))
-                            xtw.WriteString(this.processFinishTime.ToString());
+                            xtw.WriteString(this.processFinishTime);
                         else
                             xtw.WriteString("");
                         xtw.WriteEndElement();
 
                         xtw.WriteStartElement(STD_ERROR, String.Empty);
                         if (!String.IsNullOrEmpty(this.errorString))
-                            xtw.WriteString(this.errorString.ToString());
+                            xtw.WriteString(this.errorString);
                         else
                             xtw.WriteString("");
                         xtw.WriteEndElement();
 
                         xtw.WriteStartElement(STD_OUTPUT, String.Empty);
                         if (!String.IsNullOrEmpty(this.outputString))
-                            xtw.WriteString(this.outputString.ToString());
+                            xtw.WriteString(this.outputString);
                         else
                             xtw.WriteString("");
                         xtw.WriteEndElement();
