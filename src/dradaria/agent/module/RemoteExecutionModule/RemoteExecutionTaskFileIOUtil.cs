@@ -120,8 +120,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
                     xtw.Close();
 
-                    FileInfo fInfo = new FileInfo(fName);
-                    return fInfo;
+                    return new FileInfo(fName);
                 }
                 catch (Exception exc)
                 {
@@ -295,8 +294,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                             sw.Write(chars);
                         }
 
-                        FileInfo newFileInfo = new FileInfo(fileName);
-                        return newFileInfo;
+                        return new FileInfo(fileName);
                     }
                     else
                     {
