@@ -589,7 +589,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
             // directory layout.
             if (m_targetPath == null || m_targetPath.IndexOf(':') == -1)
             {
-                string sysFolder = System.Environment.SystemDirectory;
                 m_remoteDrive = ADMIN;
                 m_remoteWorkingDirectory = SYS32DIR + (m_targetPath == null ? "" : @"\" + m_targetPath);
             }
