@@ -127,7 +127,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                         {
                             // When the download fails, every target is marked failed with the
                             // download error before rethrowing.
-                            foreach (RemoteExecutionTarget target in m_Target2List)
+                            foreach (RemoteExecutionTarget target in m_TargetList)
                             {
                                 CreateActivityResultDataLocal(target.IP, RemoteExecutionTaskKeys.T_ACTIVITY_FAILED,
                                                               target.TaskDomainAndUserName,
@@ -405,7 +405,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
             //
             //begin copy to multi targets
             //
-            foreach (RemoteExecutionTarget target in m_Target2List)  //for each target IP
+            foreach (RemoteExecutionTarget target in m_TargetList)  //for each target IP
             {
                 m_currentTargetIP = target.URI;
                 if (Logger.IsInfoEnabled)

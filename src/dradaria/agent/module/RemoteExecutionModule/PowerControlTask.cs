@@ -84,7 +84,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			int RemoteExecutionItemID = 0;
 			// The count is set before any request starts, so no completion can be counted before
 			// it is set.
-			m_targetCount = m_Target2List.Count;
+			m_targetCount = m_TargetList.Count;
 			
 			// The timeout is in minutes and defaults to 2.
 			ParseParameter(taskParameter, Keys.TIMEOUT_VAL, ref m_timeOut, 2);
@@ -127,7 +127,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 Logger.Debug("IntelAMTPowerControl ExecuteCommand started");
 			}
 		
-			foreach (RemoteExecutionTarget target in m_Target2List )
+			foreach (RemoteExecutionTarget target in m_TargetList )
 			{
 				try
 				{

@@ -71,7 +71,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         protected String[] m_targetIPs;
         protected int m_taskID;
         protected String m_scheduleType;
-        protected List<RemoteExecutionTarget> m_Target2List = new List<RemoteExecutionTarget>();
+        protected List<RemoteExecutionTarget> m_TargetList = new List<RemoteExecutionTarget>();
         protected static Hashtable downloadedFileCounter = new Hashtable();
 
         public RemoteExecutionBase()
@@ -741,7 +741,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                                 
                             }
 
-                            m_Target2List.Add(tmpTarget);
+                            m_TargetList.Add(tmpTarget);
                         }   // foreach
                     }
                     catch (Exception e)
@@ -1060,7 +1060,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 DownloadFileToBin(ApplianceConfig.Instance.PsexecDownloadURL, ApplianceConfig.Instance.PsexecFileName, ApplianceConfig.Instance.PsexecFileDigest, ApplianceConfig.Instance.PsexecFileSize);
             }
 
-            foreach (RemoteExecutionTarget target in m_Target2List)
+            foreach (RemoteExecutionTarget target in m_TargetList)
             {
                 ValidateCredentials(target);
             }

@@ -126,7 +126,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 }
 
                 // A remote target runs the command through the stub, which is served like the task's files.
-                if (m_Target2List.Exists(t => !t.isLocal) && !File.Exists(Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, Keys.AgentCacheDirectory, STUB_FILENAME)))
+                if (m_TargetList.Exists(t => !t.isLocal) && !File.Exists(Path.Combine(new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.FullName, Keys.AgentCacheDirectory, STUB_FILENAME)))
                 {
                     DownloadFile(m_downloadURI ?? ServerConfig.Instance.ServerURL, STUB_FILENAME);
                 }
@@ -145,7 +145,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
         {
             foreach (String ip in m_targetIPs)
             {
-                RemoteExecutionTarget target = m_Target2List.Find(t => t.URI == ip);
+                RemoteExecutionTarget target = m_TargetList.Find(t => t.URI == ip);
                 if (target == null)
                 {
                     // The base could not set this target up from its settings and working directory.
@@ -454,7 +454,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
         private void Fail(String ip, String reason)
         {
-            RemoteExecutionTarget target = m_Target2List.Find(t => t.URI == ip);
+            RemoteExecutionTarget target = m_TargetList.Find(t => t.URI == ip);
             RemoteExecutionTaskInfo info = new RemoteExecutionTaskInfo(m_taskID, ip, target == null ? null : target.TaskDomainAndUserName, reason);
             info.setStatus(RemoteExecutionTaskKeys.T_ACTIVITY_FAILURE_CODE, reason);
             CreateActivityResultData(info);
