@@ -1869,9 +1869,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
             DateTime now = DateTime.Now;
             // The timeout here is in minutes: a timeout of 5 waits until 5 minutes from now. A
             // stop request ends the wait early with false.
-            DateTime startTime = now.Add(new TimeSpan(0, timeout, 0));
+            DateTime endTime = now.Add(new TimeSpan(0, timeout, 0));
             int SLEEPINTERVAL = 200;
-            while (DateTime.Now.CompareTo(startTime) < 0 && StatusMachine.Instance.Status != AgentStatus.Stopping)
+            while (DateTime.Now.CompareTo(endTime) < 0 && StatusMachine.Instance.Status != AgentStatus.Stopping)
             {
                 if (process.HasExited)
                     return true;
