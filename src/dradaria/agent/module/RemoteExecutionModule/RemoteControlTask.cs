@@ -547,7 +547,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 					}
 
 					// Remove private key file
-					string privateKey = (m_64bit ? REGKEY_BRANOVIK64 : REGKEY_BRANOVIK32) + @"\" + REGKEY_RCONTROL;
+					string remoteControlKeyPath = (m_64bit ? REGKEY_BRANOVIK64 : REGKEY_BRANOVIK32) + @"\" + REGKEY_RCONTROL;
 
 					// The stale key file and the RemoteControlStubError value may not exist yet,
 					// for example on a first run. Any failure here is ignored so that the launch
@@ -559,7 +559,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							remoteRegCmd = new RegistryCommand(wmiConnection);
 							string privateKeyFullFilename =
 								remoteRegCmd.GetStringValue("HKEY_LOCAL_MACHINE",
-															privateKey, "PrivateKeyFullFilename");
+															remoteControlKeyPath, "PrivateKeyFullFilename");
 							string privateKeyFilename = Path.GetFileName(privateKeyFullFilename);
 							FileIOHelper.Delete(wnetConnection, m_targetUNCPath + privateKeyFilename);
 							if (Logger.IsDebugEnabled)
@@ -568,12 +568,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							// The previous error value is cleared before the launch, so a value
 							// left from an earlier run is not read as this run's result.
-							remoteRegCmd.DeleteValue("HKEY_LOCAL_MACHINE", privateKey, REGVAL_STATUS);
+							remoteRegCmd.DeleteValue("HKEY_LOCAL_MACHINE", remoteControlKeyPath, REGVAL_STATUS);
 						}
 						else
 						{
 							RegistryKey baseKey = Registry.LocalMachine;
-							RegistryKey remoteControl = baseKey.OpenSubKey(privateKey, true);
+							RegistryKey remoteControl = baseKey.OpenSubKey(remoteControlKeyPath, true);
 							string privateKeyFullFilename = (string)remoteControl.GetValue("PrivateKeyFullFilename");
 							FileIOHelper.Delete(null, szPath + "\\" + Path.GetFileName(privateKeyFullFilename));
 							remoteControl.DeleteValue(REGVAL_STATUS);
