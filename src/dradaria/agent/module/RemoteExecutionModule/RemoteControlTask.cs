@@ -516,12 +516,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							else
 							{
-								string arr = Environment.SystemDirectory;
+								string systemDirectory = Environment.SystemDirectory;
 								// The SysWOW64 folder is derived as a sibling of the system
 								// directory. "C:\Windows\system32" gives "C:\Windows\SysWOW64",
 								// and with m_workingDir "Tmp" this becomes
 								// "C:\Windows\SysWOW64\Tmp".
-								szPath = arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
+								szPath = systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
 							}
 						}
 						else
@@ -746,10 +746,10 @@ namespace dradaria.agent.module.RemoteExecutionModule
 				{
 					if (launchRemoteExecutionOnAppliance)
 					{
-						string arr = Environment.SystemDirectory;
+						string systemDirectory = Environment.SystemDirectory;
 						// On the local machine, 64-bit is inferred from the presence of a SysWOW64
 						// folder beside the system directory.
-						m_64bit = FileIOHelper.DirectoryExists(null, arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64");
+						m_64bit = FileIOHelper.DirectoryExists(null, systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64");
 					}
 					else
 					{
@@ -788,10 +788,10 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							else
 							{
-								string arr = Environment.SystemDirectory;
+								string systemDirectory = Environment.SystemDirectory;
 								// This is the same sibling derivation as in Launch.
 								// "C:\Windows\system32" gives "C:\Windows\SysWOW64".
-								targetPath = arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
+								targetPath = systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
 							}
 						}
 						else
