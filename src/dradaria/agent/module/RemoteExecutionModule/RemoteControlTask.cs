@@ -1369,13 +1369,13 @@ namespace dradaria.agent.module.RemoteExecutionModule
             DirectoryInfo parentInfo = directoryInfo.Parent;
             string agentDirectory = parentInfo.FullName;
 
-            bool check = false;
+            bool createdNew = false;
             // This is a machine-wide named mutex keyed on the stub file name, so stub and plink
-            // copies from concurrent tasks in any process are serialized. When check is true the
+            // copies from concurrent tasks in any process are serialized. When createdNew is true the
             // mutex was created already owned by this thread. Otherwise this thread waits on it.
             // Either way it is owned here, and ReleaseMutex in the finally must run exactly once.
-            Mutex mutexStub = new Mutex(true, STUB_FILENAME, out check);
-            if (!check)
+            Mutex mutexStub = new Mutex(true, STUB_FILENAME, out createdNew);
+            if (!createdNew)
             { mutexStub.WaitOne(); }
 
             try
