@@ -171,8 +171,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			string targetIP = null;
 			ParseParameter(taskParameter, Keys.TargetIPs, ref targetIP);
 
-			string ips = targetIP;
-			string[] ipArray = ips.Split(new char[] { IP_SEPARATOR },
+			string[] ipArray = targetIP.Split(new char[] { IP_SEPARATOR },
 										 StringSplitOptions.RemoveEmptyEntries);
 			if (ipArray == null || ipArray.Length == 0)
 				throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_016", 2) + ": " + targetIP);
