@@ -260,7 +260,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 				m_FileList = (ArrayList)taskParameter[Keys.Files];
 				// The file list must hold 1 to 50 entries when present. A missing key means an
 				// empty list.
-				if (m_FileList.Count == 0 || m_FileList.Count > 50) // 50 files at most
+				if (m_FileList.Count == 0 || m_FileList.Count > MAX_FILECOUNT) // 50 files at most
 					throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_018", 2) + ": " + m_FileList.Count.ToString());
 			}
 			else
