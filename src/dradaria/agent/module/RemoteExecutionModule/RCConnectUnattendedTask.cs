@@ -51,12 +51,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
 			//the configuration file path need to be changed
 			//also assume it's currently in the main process folder.
-			string tmp = AppDomain.CurrentDomain.BaseDirectory + m_uniqueID;			
-			if(!System.IO.Directory.Exists(tmp))
+			string strUniqueFolder = AppDomain.CurrentDomain.BaseDirectory + m_uniqueID;			
+			if(!System.IO.Directory.Exists(strUniqueFolder))
 			{
-				System.IO.Directory.CreateDirectory(tmp);
+				System.IO.Directory.CreateDirectory(strUniqueFolder);
 			}
-			string strConfigFilePath = tmp + "\\" + strFile;
+			string strConfigFilePath = strUniqueFolder + "\\" + strFile;
 
 			// Deleting first means no stale keys from an earlier run stay in the INI. File.Delete
 			// does not throw when the file is missing.
