@@ -26,11 +26,11 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
 			for(int i=0; i<m_FileList.Count; i++)
 			{
-				ExeFile tmpFile = (ExeFile)m_FileList[i];
+				ExeFile file = (ExeFile)m_FileList[i];
 				// Files whose names contain "OpenSsh" are downloaded only for Remote Desktop;
 				// every other file is downloaded for all three types.
-				if (string.Compare(m_strRCType, RC_TYPE_REMOTE_DESKTOP, true) == 0 || !(tmpFile.Name.Contains("OpenSsh")))
-				   DownloadFile(m_downloadURI, tmpFile.Name, tmpFile.Digest);
+				if (string.Compare(m_strRCType, RC_TYPE_REMOTE_DESKTOP, true) == 0 || !(file.Name.Contains("OpenSsh")))
+				   DownloadFile(m_downloadURI, file.Name, file.Digest);
 			}
 
 			// The base launch preparation runs only after the type check passes and the downloads
@@ -97,12 +97,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			//write the downloaded file name to the configuration
 			for(int i=0; i<m_FileList.Count; i++)
 			{
-				ExeFile tmpFile = (ExeFile)m_FileList[i];
+				ExeFile file = (ExeFile)m_FileList[i];
 				
 				// File keys are numbered from 1, so three files give FileName1, FileName2 and
 				// FileName3.
 				string key = "FileName" + Convert.ToString(i+1);
-				helper.WriteValue(CONFIG_SECTION, key, tmpFile.Name);
+				helper.WriteValue(CONFIG_SECTION, key, file.Name);
 			}
 			bool bIsLocalHost;
 			// Only the first target decides the local-host case, and the list must hold at least
