@@ -73,11 +73,11 @@ namespace dradaria.agent.module.RemoteExecutionModule
                 Directory.CreateDirectory(strUniqueFolder);
             }
 
-            string strUniqueConfigFolder = strUniqueFolder + @"\" + strFile;    
+            string strConfigFilePath = strUniqueFolder + @"\" + strFile;    
             // Any old config is removed first so keys left by an earlier task do not carry over
             // into this one.
-            File.Delete(strUniqueConfigFolder);
-            INIFileHelper ihConfig = new INIFileHelper(strUniqueConfigFolder);
+            File.Delete(strConfigFilePath);
+            INIFileHelper ihConfig = new INIFileHelper(strConfigFilePath);
 
             ihConfig.WriteValue(CONFIG_SECTION,
                                 CONFIG_RCVERSION,
