@@ -171,8 +171,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 			string targetIP = null;
 			ParseParameter(taskParameter, Keys.TargetIPs, ref targetIP);
 
-			string ips = targetIP;
-			string[] ipArray = ips.Split(new char[] { IP_SEPARATOR },
+			string[] ipArray = targetIP.Split(new char[] { IP_SEPARATOR },
 										 StringSplitOptions.RemoveEmptyEntries);
 			if (ipArray == null || ipArray.Length == 0)
 				throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_016", 2) + ": " + targetIP);
@@ -261,7 +260,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 				m_FileList = (ArrayList)taskParameter[Keys.Files];
 				// The file list must hold 1 to 50 entries when present. A missing key means an
 				// empty list.
-				if (m_FileList.Count == 0 || m_FileList.Count > 50) // 50 files at most
+				if (m_FileList.Count == 0 || m_FileList.Count > MAX_FILECOUNT) // 50 files at most
 					throw new InvalidParameterException(NLocalMsg.Get_Exception_String("AG_ERR_INV_018", 2) + ": " + m_FileList.Count.ToString());
 			}
 			else
@@ -516,12 +515,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							else
 							{
-								string arr = Environment.SystemDirectory;
+								string systemDirectory = Environment.SystemDirectory;
 								// The SysWOW64 folder is derived as a sibling of the system
 								// directory. "C:\Windows\system32" gives "C:\Windows\SysWOW64",
 								// and with m_workingDir "Tmp" this becomes
 								// "C:\Windows\SysWOW64\Tmp".
-								szPath = arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
+								szPath = systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
 							}
 						}
 						else
@@ -547,7 +546,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 					}
 
 					// Remove private key file
-					string privateKey = (m_64bit ? REGKEY_BRANOVIK64 : REGKEY_BRANOVIK32) + @"\" + REGKEY_RCONTROL;
+					string remoteControlKeyPath = (m_64bit ? REGKEY_BRANOVIK64 : REGKEY_BRANOVIK32) + @"\" + REGKEY_RCONTROL;
 
 					// The stale key file and the RemoteControlStubError value may not exist yet,
 					// for example on a first run. Any failure here is ignored so that the launch
@@ -559,7 +558,7 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							remoteRegCmd = new RegistryCommand(wmiConnection);
 							string privateKeyFullFilename =
 								remoteRegCmd.GetStringValue("HKEY_LOCAL_MACHINE",
-															privateKey, "PrivateKeyFullFilename");
+															remoteControlKeyPath, "PrivateKeyFullFilename");
 							string privateKeyFilename = Path.GetFileName(privateKeyFullFilename);
 							FileIOHelper.Delete(wnetConnection, m_targetUNCPath + privateKeyFilename);
 							if (Logger.IsDebugEnabled)
@@ -568,12 +567,12 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							// The previous error value is cleared before the launch, so a value
 							// left from an earlier run is not read as this run's result.
-							remoteRegCmd.DeleteValue("HKEY_LOCAL_MACHINE", privateKey, REGVAL_STATUS);
+							remoteRegCmd.DeleteValue("HKEY_LOCAL_MACHINE", remoteControlKeyPath, REGVAL_STATUS);
 						}
 						else
 						{
 							RegistryKey baseKey = Registry.LocalMachine;
-							RegistryKey remoteControl = baseKey.OpenSubKey(privateKey, true);
+							RegistryKey remoteControl = baseKey.OpenSubKey(remoteControlKeyPath, true);
 							string privateKeyFullFilename = (string)remoteControl.GetValue("PrivateKeyFullFilename");
 							FileIOHelper.Delete(null, szPath + "\\" + Path.GetFileName(privateKeyFullFilename));
 							remoteControl.DeleteValue(REGVAL_STATUS);
@@ -746,10 +745,10 @@ namespace dradaria.agent.module.RemoteExecutionModule
 				{
 					if (launchRemoteExecutionOnAppliance)
 					{
-						string arr = Environment.SystemDirectory;
+						string systemDirectory = Environment.SystemDirectory;
 						// On the local machine, 64-bit is inferred from the presence of a SysWOW64
 						// folder beside the system directory.
-						m_64bit = FileIOHelper.DirectoryExists(null, arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64");
+						m_64bit = FileIOHelper.DirectoryExists(null, systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64");
 					}
 					else
 					{
@@ -788,10 +787,10 @@ namespace dradaria.agent.module.RemoteExecutionModule
 							}
 							else
 							{
-								string arr = Environment.SystemDirectory;
+								string systemDirectory = Environment.SystemDirectory;
 								// This is the same sibling derivation as in Launch.
 								// "C:\Windows\system32" gives "C:\Windows\SysWOW64".
-								targetPath = arr.Remove(arr.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
+								targetPath = systemDirectory.Remove(systemDirectory.LastIndexOf('\\')) + @"\SysWOW64" + (m_workingDir == "" ? "" : @"\" + m_workingDir);
 							}
 						}
 						else
@@ -1369,13 +1368,13 @@ namespace dradaria.agent.module.RemoteExecutionModule
             DirectoryInfo parentInfo = directoryInfo.Parent;
             string agentDirectory = parentInfo.FullName;
 
-            bool check = false;
+            bool createdNew = false;
             // This is a machine-wide named mutex keyed on the stub file name, so stub and plink
-            // copies from concurrent tasks in any process are serialized. When check is true the
+            // copies from concurrent tasks in any process are serialized. When createdNew is true the
             // mutex was created already owned by this thread. Otherwise this thread waits on it.
             // Either way it is owned here, and ReleaseMutex in the finally must run exactly once.
-            Mutex mutexStub = new Mutex(true, STUB_FILENAME, out check);
-            if (!check)
+            Mutex mutexStub = new Mutex(true, STUB_FILENAME, out createdNew);
+            if (!createdNew)
             { mutexStub.WaitOne(); }
 
             try
@@ -1869,9 +1868,9 @@ namespace dradaria.agent.module.RemoteExecutionModule
             DateTime now = DateTime.Now;
             // The timeout here is in minutes: a timeout of 5 waits until 5 minutes from now. A
             // stop request ends the wait early with false.
-            DateTime startTime = now.Add(new TimeSpan(0, timeout, 0));
+            DateTime endTime = now.Add(new TimeSpan(0, timeout, 0));
             int SLEEPINTERVAL = 200;
-            while (DateTime.Now.CompareTo(startTime) < 0 && StatusMachine.Instance.Status != AgentStatus.Stopping)
+            while (DateTime.Now.CompareTo(endTime) < 0 && StatusMachine.Instance.Status != AgentStatus.Stopping)
             {
                 if (process.HasExited)
                     return true;
