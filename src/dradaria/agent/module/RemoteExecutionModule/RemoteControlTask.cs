@@ -454,7 +454,6 @@ namespace dradaria.agent.module.RemoteExecutionModule
 
 			RegistryCommand remoteRegCmd = null;
 			bool bCreatedDirectory = false;
-			string remoteWorkDir = "";
 			string szPath = "";
 			try
 			{
